@@ -10,7 +10,7 @@ namespace BPM.Client
     public class ActivityNode : HumanProcessNode
     {
         public ActivityNode()
-            : base(NodePermision.Read + NodePermision.Write + NodePermision.Erase, FlowElementType.Activity)
+            : base(NodePermision.Read | NodePermision.Write | NodePermision.Erase, FlowElementType.Activity)
         {
         }
 

@@ -1,9 +1,7 @@
 using System;
-using System.Yqun.CodeCompiler;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
 
-using BPM.Client.Validator;
 
 namespace BPM.Client
 {

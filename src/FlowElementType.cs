@@ -1,0 +1,30 @@
+namespace BPM.Client
+{
+    public enum FlowElementType
+    {
+        StartNode,
+        Activity,
+        End,
+        Condition,
+        Converge,
+        Diverge,
+        JoinNode,
+        NotifyNode,
+        Snapshot,
+        Split,
+        SQLPlugin,
+        DLLPlugin,
+        DotNetPluginNode,
+        WinDLLPluginNode,
+        CallInterfaceNode,
+        DBAdapter,
+        FileAdapter,
+        OutNode,
+        XMLAdapterNode,
+        DBTrigger,
+        FileTrigger,
+        InPoint,
+        Interface,
+        TimeTriggerNode
+    }
+}

@@ -1,0 +1,7 @@
+namespace BPM.Client
+{
+    public enum JoinType
+    {
+        AtLeastAWorksheetOver
+    }
+}

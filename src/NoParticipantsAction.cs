@@ -1,0 +1,10 @@
+namespace BPM.Client
+{
+    public enum NoParticipantsAction
+    {
+        Exception,
+        Run,
+        Pass,
+        Pend
+    }
+}

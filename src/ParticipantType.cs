@@ -1,0 +1,7 @@
+namespace BPM
+{
+    public enum ParticipantType
+    {
+        Uknown
+    }
+}

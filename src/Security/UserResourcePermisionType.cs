@@ -1,0 +1,7 @@
+namespace BPM.Client.Security
+{
+    public enum UserResourcePermisionType
+    {
+        None
+    }
+}

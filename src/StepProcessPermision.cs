@@ -1,0 +1,8 @@
+namespace BPM.Client
+{
+    [System.Flags]
+    public enum StepProcessPermision
+    {
+
+    }
+}

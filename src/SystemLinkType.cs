@@ -1,0 +1,8 @@
+namespace BPM.Client
+{
+    public enum SystemLinkType
+    {
+        CustomerAhead,
+        FlowEnd
+    }
+}

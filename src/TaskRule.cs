@@ -1,0 +1,27 @@
+namespace BPM.Client
+{
+    /// <summary>
+    /// A rule for handling a user's tasks. Each kind names itself and describes itself for lists
+    /// and pages.
+    /// </summary>
+    public abstract class TaskRule : BPMObject
+    {
+        public abstract string RuleTypeName { get; }
+
+        public abstract string RuleTypeDesc { get; }
+
+        public abstract string ToStringTitle();
+
+        public abstract string ToStringHTML(BPMConnection cn);
+
+        public override void Write(Package pkg)
+        {
+            base.Write(pkg);
+        }
+
+        public override void Read(Package pkg)
+        {
+            base.Read(pkg);
+        }
+    }
+}
