@@ -55,7 +55,8 @@ namespace BPMServer
         }
 
         /// <summary>
-        /// The name of the account, OU or role that has the SID; null when none has it.
+        /// The name of the account, OU or role that has the SID; null when none has it. An
+        /// account's SID is the prefix and the account, whether or not a user is stored for it.
         /// </summary>
         protected string OrgNameFromSID(SIDType sidType, string sid)
         {
@@ -64,9 +65,7 @@ namespace BPMServer
             switch (sidType)
             {
                 case SIDType.Account:
-                    if (sid.StartsWith(AccountSIDPrefix) && _users.ContainsKey(sid.Substring(AccountSIDPrefix.Length)))
-                        return _users[sid.Substring(AccountSIDPrefix.Length)].Account;
-                    return null;
+                    return sid.StartsWith(AccountSIDPrefix) ? sid.Substring(AccountSIDPrefix.Length) : null;
                 case SIDType.OU:
                     foreach (StoredOU ou in _ous.Values)
                         if (NameCompare.EquName(ou.OU.RSID, sid)) return ou.OU.FullName;
@@ -89,7 +88,7 @@ namespace BPMServer
             switch (sidType)
             {
                 case SIDType.Account:
-                    return _users.ContainsKey(name) ? AccountSIDPrefix + _users[name].Account : null;
+                    return AccountSIDPrefix + name;
                 case SIDType.OU:
                     StoredOU ou;
                     return _ous.TryGetValue(name, out ou) ? ou.OU.RSID : null;
