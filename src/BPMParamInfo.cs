@@ -3,28 +3,8 @@ namespace BPM.Client
     /// <summary>
     /// A parameter of a plugin node's method, by name.
     /// </summary>
-    public class BPMParamInfo : BPMObject
+    public class BPMParamInfo : NamedObject
     {
-        private string _name;
-
-        public string Name
-        {
-            get { return _name; }
-            set { _name = value; }
-        }
-
-        public override void Write(Package pkg)
-        {
-            pkg.BeginSegment();
-            pkg.Write(_name);
-            pkg.EndSegment();
-        }
-
-        public override void Read(Package pkg)
-        {
-            Segment seg = pkg.ReadSegment();
-            seg.Read(ref _name);
-        }
     }
 
     public class BPMParamInfoCollection : PackableList<BPMParamInfo>

@@ -3,28 +3,8 @@ namespace BPM.Client
     /// <summary>
     /// A member's direct report: the reporting member's full name.
     /// </summary>
-    public class DirectXS : BPMObject
+    public class DirectXS : MemberLink
     {
-        private string _memberFullName;
-
-        public string MemberFullName
-        {
-            get { return _memberFullName; }
-            set { _memberFullName = value; }
-        }
-
-        public override void Write(Package pkg)
-        {
-            pkg.BeginSegment();
-            pkg.Write(_memberFullName);
-            pkg.EndSegment();
-        }
-
-        public override void Read(Package pkg)
-        {
-            Segment seg = pkg.ReadSegment();
-            seg.Read(ref _memberFullName);
-        }
     }
 
     public class DirectXSCollection : PackableList<DirectXS>

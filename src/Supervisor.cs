@@ -3,28 +3,8 @@ namespace BPM.Client
     /// <summary>
     /// A member's supervisor: the supervising member's full name.
     /// </summary>
-    public class Supervisor : BPMObject
+    public class Supervisor : MemberLink
     {
-        private string _memberFullName;
-
-        public string MemberFullName
-        {
-            get { return _memberFullName; }
-            set { _memberFullName = value; }
-        }
-
-        public override void Write(Package pkg)
-        {
-            pkg.BeginSegment();
-            pkg.Write(_memberFullName);
-            pkg.EndSegment();
-        }
-
-        public override void Read(Package pkg)
-        {
-            Segment seg = pkg.ReadSegment();
-            seg.Read(ref _memberFullName);
-        }
     }
 
     public class SupervisorCollection : PackableList<Supervisor>
