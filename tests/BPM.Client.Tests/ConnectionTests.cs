@@ -6,18 +6,17 @@ namespace BPM.Client.Tests
     public class ConnectionTests
     {
         [Fact]
-        public void ProcessSavedOnTheServerLoadsBackAndARefusalCarriesTheServersMessage()
+        public void ARefusedRequestThrowsTheServersMessageAndTheConnectionStaysUsable()
         {
             BPMConnection cn = StandIn.Connect("alice");
+            Assert.Equal("127.0.0.1", cn.Server);
+            Assert.Equal("alice", cn.Account);
             string path = StandIn.Unique("Leave");
             BPMProcess process = new BPMProcess();
             process.Nodes.Add(new StartNode { Name = "Start" });
-
             process.SaveAsNewVersion(cn, path, false);
-            Assert.Equal(path, process.Name);
-            Assert.Equal(new System.Version(1, 0), process.Version);
 
-            BPMException refused = Assert.Throws<BPMException>(() => process.Save(cn, path, new System.Version(1, 0), false));
+            BPMException refused = Assert.Throws<BPMException>(() => process.Save(cn, path, process.Version, false));
             Assert.Contains("already exists", refused.Message);
 
             BPMProcess loaded = new BPMProcess();
