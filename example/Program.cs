@@ -1,0 +1,60 @@
+// An example of the client library against a running BPM server (or the stand-in):
+//   mono example/bin/Debug/net48/Example.exe <host> <port> <account>
+using System;
+using System.IO;
+using BPM.Client;
+
+namespace Example
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length != 3)
+            {
+                Console.Error.WriteLine("usage: Example.exe <host> <port> <account>");
+                return 2;
+            }
+            BPMConnection cn = new BPMConnection();
+            cn.Open(args[0], int.Parse(args[1]), args[2]);
+            try
+            {
+                BPMProcess process = SaveAndLoadProcess(cn, "Leave");
+                // Next: an OU with a member; then a task posted on the process and its step approved.
+            }
+            finally
+            {
+                cn.Close();
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Saves a small definition (start, activity, end) as a new version on the server and to a
+        /// file, then loads it back from the server and prints it.
+        /// </summary>
+        private static BPMProcess SaveAndLoadProcess(BPMConnection cn, string name)
+        {
+            BPMProcess process = new BPMProcess();
+            process.Nodes.Add(new StartNode { Name = "Start" });
+            process.Nodes.Add(new ActivityNode { Name = "Approve" });
+            process.Nodes.Add(new EndNode { Name = "End" });
+            process.Links.Add(new Link { FromNodeName = "Start", ToNodeName = "Approve" });
+            process.Links.Add(new Link { FromNodeName = "Approve", ToNodeName = "End" });
+
+            process.SaveAsNewVersion(cn, name, false);
+            string file = Path.Combine(Path.GetTempPath(), name + ".bpm");
+            process.Save(file, true);
+            Console.WriteLine("Saved {0} version {1} on the server and to {2}", process.Name, process.Version, file);
+
+            BPMProcess loaded = new BPMProcess();
+            loaded.Load(cn, process.Name, process.Version);
+            Console.WriteLine("Loaded {0} version {1}:", loaded.Name, loaded.Version);
+            foreach (ProcessNode node in loaded.Nodes)
+                Console.WriteLine("  node {0} ({1})", node.Name, node.GetType().Name);
+            foreach (Link link in loaded.Links)
+                Console.WriteLine("  link {0} -> {1}", link.FromNodeName, link.ToNodeName);
+            return loaded;
+        }
+    }
+}
