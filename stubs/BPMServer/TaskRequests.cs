@@ -671,7 +671,7 @@ namespace BPMServer
                 StoredTask task = TaskArg(req);
                 string account = Str(req);
                 Log(req, string.Format("taskid={0} account={1}: gave that user; nothing changed", task.TaskID, account));
-                return Reply(req, UserOf(account));
+                return Reply(req, UserOf(AccountOfFullName(account)));
             });
             Handle(PackageType.PublicTaskExt, (s, req) =>
             {
