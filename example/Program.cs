@@ -20,7 +20,7 @@ namespace Example
             try
             {
                 BPMProcess process = SaveAndLoadProcess(cn, "Leave");
-                // Next: an OU with a member; then a task posted on the process and its step approved.
+                PostAndApprove(cn, process);
             }
             finally
             {
@@ -55,6 +55,25 @@ namespace Example
             foreach (Link link in loaded.Links)
                 Console.WriteLine("  link {0} -> {1}", link.FromNodeName, link.ToNodeName);
             return loaded;
+        }
+
+        /// <summary>
+        /// Posts a task of the process, approves its open step and prints the task's steps and
+        /// comments.
+        /// </summary>
+        private static void PostAndApprove(BPMConnection cn, BPMProcess process)
+        {
+            int taskid = BPMProcess.Post(cn, "<Post><ProcessName>" + process.Name + "</ProcessName></Post>").TaskID;
+            Console.WriteLine("Posted task {0}", taskid);
+            foreach (BPMProcStep step in BPMTask.GetUnFinishedHumanSteps(cn, taskid))
+                BPMProcStep.Approve(cn, step.StepID, "Approved by the example");
+
+            Console.WriteLine("Steps of task {0}:", taskid);
+            foreach (BPMProcStep step in BPMTask.GetAllSteps(cn, taskid))
+                Console.WriteLine("  step {0} {1}, owner {2}, handled by {3}", step.StepID, step.NodeName, step.OwnerDisplayName, step.HandlerDisplayName);
+            Console.WriteLine("Comments of task {0}:", taskid);
+            foreach (CommentItem comment in BPMTask.GetComments(cn, taskid))
+                Console.WriteLine("  {0:u} {1} on step {2}: {3}", comment.Date, comment.Account, comment.StepID, comment.Comment);
         }
     }
 }
