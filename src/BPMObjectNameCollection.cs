@@ -6,6 +6,14 @@ namespace BPM.Client
     /// </summary>
     public class BPMObjectNameCollection : BPMList<string>, IPackableItem
     {
+        /// <summary>
+        /// The names joined with commas, as URACE.ToString prints its permission lists.
+        /// </summary>
+        public override string ToString()
+        {
+            return string.Join(",", ToArray());
+        }
+
         public void Write(Package pkg)
         {
             pkg.Write(this);
