@@ -39,6 +39,7 @@ namespace BPM.Client
         public void Open(string server, int port, string account)
         {
             _client = new TcpClient(server, port);
+            _client.NoDelay = true;
             _stream = _client.GetStream();
             _server = server;
             _account = account;

@@ -271,12 +271,12 @@ namespace BPM.Client
         public void Send(BPMConnection cn)
         {
             MemoryStream ms = new MemoryStream();
+            ms.Write(new byte[4], 0, 4);
             Save(ms);
             byte[] bytes = ms.ToArray();
-            Stream stream = cn.Stream;
-            stream.Write(BitConverter.GetBytes(bytes.Length), 0, 4);
-            stream.Write(bytes, 0, bytes.Length);
-            stream.Flush();
+            BitConverter.GetBytes(bytes.Length - 4).CopyTo(bytes, 0);
+            cn.Stream.Write(bytes, 0, bytes.Length);
+            cn.Stream.Flush();
         }
 
         /// <summary>

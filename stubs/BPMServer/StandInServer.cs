@@ -96,6 +96,7 @@ namespace BPMServer
         private void Serve(TcpClient client)
         {
             Session session = new Session();
+            client.NoDelay = true;
             using (client)
             {
                 Stream stream = client.GetStream();
@@ -109,9 +110,10 @@ namespace BPMServer
                         return;
                     Package reply = Answer(session, new Package(new MemoryStream(body)));
                     MemoryStream ms = new MemoryStream();
+                    ms.Write(new byte[4], 0, 4);
                     reply.Save(ms);
                     byte[] bytes = ms.ToArray();
-                    stream.Write(BitConverter.GetBytes(bytes.Length), 0, 4);
+                    BitConverter.GetBytes(bytes.Length - 4).CopyTo(bytes, 0);
                     stream.Write(bytes, 0, bytes.Length);
                     stream.Flush();
                 }
