@@ -19,6 +19,7 @@ namespace Example
             cn.Open(args[0], int.Parse(args[1]), args[2]);
             try
             {
+                AddToOrg(cn, "Example", args[2]);
                 BPMProcess process = SaveAndLoadProcess(cn, "Leave");
                 PostAndApprove(cn, process);
             }
@@ -27,6 +28,20 @@ namespace Example
                 cn.Close();
             }
             return 0;
+        }
+
+        /// <summary>
+        /// Creates the OU (once) with the account as its member (once) and prints the member.
+        /// </summary>
+        private static void AddToOrg(BPMConnection cn, string orgName, string account)
+        {
+            OU org = OU.FromFullName(cn, orgName);
+            if (string.IsNullOrEmpty(org.Name))
+                org = org.CreateOrg(cn, orgName, new OU { Name = orgName });
+            Member member = Member.TryGetMember(cn, org.FullName + "/" + account);
+            if (member == null)
+                member = org.AddMember(cn, null, new Member(), new User { Account = account, DisplayName = account }, null, null, null);
+            Console.WriteLine("OU {0} has member {1}", org.FullName, member.FullName);
         }
 
         /// <summary>

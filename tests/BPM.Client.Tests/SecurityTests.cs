@@ -64,6 +64,22 @@ namespace BPM.Client.Tests
         }
 
         [Fact]
+        public void AMembersRoleSIDsAreThoseOfTheRolesThatListIt()
+        {
+            BPMConnection cn = StandIn.Connect("alice");
+            OU org = new OU().CreateOrg(cn, StandIn.Unique("NS"), new OU { Name = StandIn.Unique("Org") });
+            Member member = org.AddMember(cn, null, new Member(), new User { Account = StandIn.Unique("m") }, null, null, null);
+            Role leads = org.AddRole(cn, new Role { Name = "Leads" }, Names(member.FullName));
+            org.AddRole(cn, new Role { Name = "Others" }, Names());
+
+            string sid = Assert.Single(SecurityManager.GetMemberRoleSIDs(cn, member.FullName));
+            Assert.Equal(sid, SecurityManager.GetSIDFromObjectName(cn, SIDType.Role, leads.FullName));
+            Assert.Equal(leads.FullName, SecurityManager.TryGetObjectNameFromSID(cn, SIDType.Role, sid));
+            Assert.Empty(SecurityManager.GetMemberRoleSIDs(cn, org.FullName + "/nobody"));
+            cn.Close();
+        }
+
+        [Fact]
         public void ResourceACLsAreSavedInheritedAndCheckedAgainstTheAccountsToken()
         {
             string account = StandIn.Unique("acc");
