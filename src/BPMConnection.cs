@@ -11,16 +11,10 @@ namespace BPM.Client
         private TcpClient _client;
         private Stream _stream;
         private string _server;
-        private string _account;
 
         public string Server
         {
             get { return _server; }
-        }
-
-        public string Account
-        {
-            get { return _account; }
         }
 
         internal Stream Stream
@@ -42,7 +36,6 @@ namespace BPM.Client
             _client.NoDelay = true;
             _stream = _client.GetStream();
             _server = server;
-            _account = account;
             Package pkg = new Package(PackageType.Login, account);
             pkg.Send(this);
             Package.Receive(this);

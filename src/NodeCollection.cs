@@ -42,7 +42,7 @@ namespace BPM.Client
             }
         }
 
-        public static ProcessNode CreateNode(FlowElementType type)
+        private static ProcessNode CreateNode(FlowElementType type)
         {
             switch (type)
             {

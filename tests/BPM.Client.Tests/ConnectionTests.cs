@@ -6,11 +6,9 @@ namespace BPM.Client.Tests
     public class ConnectionTests
     {
         [Fact]
-        public void ARefusedRequestThrowsTheServersMessageAndTheConnectionStaysUsable()
+        public void ARefusedRequestThrowsTheServersMessageTheConnectionStaysUsableUntilClosed()
         {
             BPMConnection cn = StandIn.Connect("alice");
-            Assert.Equal("127.0.0.1", cn.Server);
-            Assert.Equal("alice", cn.Account);
             string path = StandIn.Unique("Leave");
             BPMProcess process = new BPMProcess();
             process.Nodes.Add(new StartNode { Name = "Start" });
@@ -23,6 +21,7 @@ namespace BPM.Client.Tests
             loaded.Load(cn, path, null);
             Assert.Equal("Start", Assert.Single(loaded.Nodes).Name);
             cn.Close();
+            Assert.Throws<System.IO.IOException>(() => loaded.Load(cn, path, null));
         }
     }
 }
