@@ -219,6 +219,7 @@ namespace BPM.Client
 
         public void Read(IPackableCollection collection)
         {
+            ((IList)collection).Clear();
             int count = 0;
             ReadSegment().Read(ref count);
             for (int i = 0; i < count; i++)

@@ -62,6 +62,7 @@ namespace BPM.Client.Tests
             Assert.Equal(3, loaded.Links.Count);
             loaded.Load(cn, path, null);
             Assert.Equal(new Version(5, 0), loaded.Version);
+            Assert.Equal(3, loaded.Links.Count);
             cn.Close();
         }
 
