@@ -81,7 +81,8 @@ namespace BPMServer
         }
 
         /// <summary>
-        /// The account's own SID and the SIDs of the groups that list it.
+        /// The account's own SID, the SIDs of the OUs where it is a member and of the roles those
+        /// members hold, and the SIDs of the groups that list any of these.
         /// </summary>
         protected SecurityToken TokenOf(string account)
         {
@@ -89,15 +90,25 @@ namespace BPMServer
             string own = OrgSIDFromName(SIDType.Account, account);
             if (own == null)
                 return token;
-            token.SIDs.Add(own);
-            token.SIDPairs.Add(new SIDPair(SIDType.Account, own));
+            List<SIDPair> pairs = new List<SIDPair> { new SIDPair(SIDType.Account, own) };
+            foreach (StoredOU ou in _ous.Values.OrderBy(o => o.OU.FullName))
+                foreach (StoredMember member in ou.Members)
+                {
+                    if (!NameCompare.EquName(member.Member.UserAccount, account))
+                        continue;
+                    pairs.Add(new SIDPair(SIDType.OU, ou.OU.RSID));
+                    foreach (string role in RoleSIDsOfMember(member.Member.FullName))
+                        pairs.Add(new SIDPair(SIDType.Role, role));
+                }
             foreach (StoredGroup group in _groups.Values.OrderBy(g => g.Name))
-            {
-                if (!group.Members.Exists(p => p != null && p.SIDType == SIDType.Account && NameCompare.EquName(p.SID, own)))
-                    continue;
-                token.SIDs.Add(group.SID);
-                token.SIDPairs.Add(new SIDPair(SIDType.Group, group.SID));
-            }
+                if (group.Members.Exists(p => p != null && pairs.Exists(t => t.SIDType == p.SIDType && NameCompare.EquName(t.SID, p.SID))))
+                    pairs.Add(new SIDPair(SIDType.Group, group.SID));
+            foreach (SIDPair pair in pairs)
+                if (!token.SIDs.Contains(pair.SID))
+                {
+                    token.SIDs.Add(pair.SID);
+                    token.SIDPairs.Add(pair);
+                }
             return token;
         }
 

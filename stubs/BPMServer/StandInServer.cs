@@ -137,8 +137,9 @@ namespace BPMServer
         }
 
         /// <summary>
-        /// Runs the request's handler under the store's lock. A refused request, or one with no
-        /// handler, gets an error package holding the message.
+        /// Runs the request's handler under the store's lock. A refused request, one with no
+        /// handler, or one whose handler fails gets an error package holding the message; the
+        /// stand-in goes on serving.
         /// </summary>
         public Package Answer(Session session, Package request)
         {
@@ -151,7 +152,7 @@ namespace BPMServer
                         throw new RefusedException("The stand-in has no handler for " + request.Type + ".");
                     return handler(session, request);
                 }
-                catch (RefusedException e)
+                catch (Exception e)
                 {
                     Log(request, "refused: " + e.Message);
                     Package error = new Package(request.Type, e.Message);

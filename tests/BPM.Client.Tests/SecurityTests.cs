@@ -23,6 +23,19 @@ namespace BPM.Client.Tests
             return coll;
         }
 
+        /// <summary>
+        /// Makes the account a member of a new OU and gives that member a new role. Returns the
+        /// OU's SID and the role's SID.
+        /// </summary>
+        private static string[] OUAndRoleOf(BPMConnection cn, string account)
+        {
+            OU org = new OU().CreateOrg(cn, StandIn.Unique("NS"), new OU { Name = StandIn.Unique("Org") });
+            Member member = org.AddMember(cn, null, new Member(), new User { Account = account }, null, null, null);
+            Role role = org.AddRole(cn, new Role { Name = "Leads" }, Names(member.FullName));
+            return new[] { SecurityManager.GetSIDFromObjectName(cn, SIDType.OU, org.FullName),
+                SecurityManager.GetSIDFromObjectName(cn, SIDType.Role, role.FullName) };
+        }
+
         [Fact]
         public void SecurityGroupsAreAddedListedUpdatedRenamedAndDeletedByName()
         {
@@ -35,6 +48,8 @@ namespace BPM.Client.Tests
             Assert.Contains(name, GroupManager.GetSecurityGroupNames(cn));
             Assert.Equal("S_AC_bob", Assert.Single(GroupManager.GetSecurityGroupSIDs(cn, name)).SID);
             Assert.Throws<BPMException>(() => GroupManager.AddSecutiryGroup(cn, name, sids));
+            // A handler that fails answers with an error, and the stand-in goes on serving.
+            Assert.Throws<BPMException>(() => GroupManager.AddSecutiryGroup(cn, StandIn.Unique("G"), null));
 
             sids.Add(new SIDPair(SIDType.Role, "S_RO_clerk"));
             GroupManager.UpdateSecutiryGroup(cn, name, sids);
@@ -87,6 +102,9 @@ namespace BPM.Client.Tests
             BPMConnection cn = StandIn.Connect(account);
             string group = StandIn.Unique("Readers");
             GroupManager.AddSecutiryGroup(cn, group, new SIDPairCollection { new SIDPair(SIDType.Account, accountSid) });
+            string[] ouAndRole = OUAndRoleOf(cn, account);
+            string roleGroup = StandIn.Unique("Leads");
+            GroupManager.AddSecutiryGroup(cn, roleGroup, new SIDPairCollection { new SIDPair(SIDType.Role, ouAndRole[1]) });
 
             string groupSid = SecurityManager.GetSIDFromObjectName(cn, SIDType.Group, group);
             Assert.Equal(group, SecurityManager.TryGetObjectNameFromSID(cn, SIDType.Group, groupSid));
@@ -95,8 +113,10 @@ namespace BPM.Client.Tests
             Assert.Null(SecurityManager.TryGetObjectNameFromSID(cn, SIDType.Group, "S_GS_none"));
 
             SecurityToken token = SecurityToken.GetTokenOf(cn, account);
-            Assert.Equal(new[] { accountSid, groupSid }, token.SIDs);
-            Assert.Equal(new[] { "Account:" + accountSid, "Group:" + groupSid }, token.SIDPairs.Select(p => p.SIDType + ":" + p.SID));
+            string roleGroupSid = SecurityManager.GetSIDFromObjectName(cn, SIDType.Group, roleGroup);
+            Assert.Equal(new[] { accountSid, ouAndRole[0], ouAndRole[1] }, token.SIDs.Take(3));
+            Assert.Equal(new[] { groupSid, roleGroupSid }.OrderBy(x => x), token.SIDs.Skip(3).OrderBy(x => x));
+            Assert.Equal(new[] { "Account:" + accountSid, "OU:" + ouAndRole[0], "Role:" + ouAndRole[1] }, token.SIDPairs.Take(3).Select(p => p.SIDType + ":" + p.SID));
             Assert.Equal(new[] { "S_AC_nobody" }, SecurityToken.GetTokenOf(cn, "nobody").SIDs);
 
             // The group may read a process; nobody may write it. Saved by type and name.
@@ -111,6 +131,11 @@ namespace BPM.Client.Tests
             Assert.True(SecurityManager.CheckPermision(cn, rsid, BPMPermision.Read));
             Assert.False(SecurityManager.CheckPermision(cn, rsid, BPMPermision.Write));
             Assert.Empty(SecurityManager.GetACL(cn, StandIn.Unique("S_none")).ACEs);
+            string roleRsid = StandIn.Unique("S_role");
+            ACL roleAcl = new ACL();
+            roleAcl.ACEs.Add(Ace(SIDType.Role, ouAndRole[1], "Write"));
+            SecurityManager.SaveACL(cn, SecurityResType.Process, null, roleRsid, roleAcl);
+            Assert.True(SecurityManager.CheckPermision(cn, roleRsid, BPMPermision.Write));
 
             // An OU's ACL, saved by RSID; a resource role shows its second parameter.
             OU ou = new OU { RSID = StandIn.Unique("S_OU_"), NameSpace = "BPMOU" };
@@ -155,6 +180,7 @@ namespace BPM.Client.Tests
             BPMConnection cn = StandIn.Connect(account);
             string table = StandIn.Unique("Orders");
             string rsid = StandIn.Unique("S_orders");
+            string roleSid = OUAndRoleOf(cn, account)[1];
             ACL acl = new ACL();
             acl.ACEs.Add(Ace(SIDType.Account, "S_AC_boss", "Read", "Edit"));
             SecurityManager.SaveACL(cn, SecurityResType.Process, null, rsid, acl);
@@ -199,10 +225,13 @@ namespace BPM.Client.Tests
             RDACL four = new RDACL(table, "4");
             four.ACEs.Add(new RDACE { SIDType = SIDType.Account, SID = accountSid, Permision = "Read" });
             four.ACEs.Add(new RDACE { SIDType = SIDType.Script, SID = "S_SC_night", Permision = "Read" });
+            four.ACEs.Add(new RDACE { SIDType = SIDType.Role, SID = roleSid, Permision = "Delete" });
             RecordSecurityManager.SaveACL(cn, table, "4", four);
             RDACL loaded = RecordSecurityManager.LoadACL(cn, table, "4");
-            Assert.Equal(new[] { account, "S_SC_night" }, loaded.ACEs.Select(a => a.GetSIDDisplayName(cn)));
+            Assert.Equal(new[] { account, "S_SC_night", SecurityManager.TryGetObjectNameFromSID(cn, SIDType.Role, roleSid) },
+                loaded.ACEs.Select(a => a.GetSIDDisplayName(cn)));
             Assert.True(RecordSecurityManager.CheckPermision(cn, table, "4", "Read"));
+            Assert.True(RecordSecurityManager.CheckPermision(cn, table, "4", "Delete"));
             Assert.False(RecordSecurityManager.CheckPermision(cn, table, "4", "Edit"));
             cn.Close();
         }
