@@ -54,6 +54,28 @@ namespace BPMServer
             return "S_Task_" + taskId;
         }
 
+        /// <summary>
+        /// Adds an entry allowing Read to the task's ACL.
+        /// </summary>
+        private void GrantRead(StoredTask task, SIDType sidType, string sid)
+        {
+            ACL acl = StoredACL(TaskRSID(task.TaskID));
+            URACE ace = new URACE { SIDType = sidType, SID = sid };
+            ace.AllowPermision.Add(BPMPermision.Read.ToString());
+            acl.ACEs.Add(ace);
+            _acls[acl.RSID] = acl;
+        }
+
+        /// <summary>
+        /// Whether the account owns the task, or owns or handled one of its steps.
+        /// </summary>
+        private bool TakesPart(int taskId, string account)
+        {
+            StoredTask task;
+            return _tasks.TryGetValue(taskId, out task) && (NameCompare.EquName(task.OwnerAccount, account)
+                || task.Steps.Exists(st => NameCompare.EquName(st.Step.OwnerAccount, account) || NameCompare.EquName(st.Step.HandlerAccount, account)));
+        }
+
         private static string RecordKey(string dataSource, string table, string key)
         {
             return (dataSource ?? "") + "\n" + table + "\n" + key;
@@ -364,8 +386,9 @@ namespace BPMServer
                 int taskId = Int(req);
                 BPMPermision perm = EnumArg<BPMPermision>(req);
                 string account = Str(req);
-                bool allowed = StoredACL(TaskRSID(taskId)).HasPermision(TokenOf(account), perm.ToString());
-                Log(req, string.Format("task={0} perm={1} account={2}: {3} by ACL {4}", taskId, perm, account, allowed, TaskRSID(taskId)));
+                bool takesPart = perm == BPMPermision.Read && TakesPart(taskId, account);
+                bool allowed = takesPart || StoredACL(TaskRSID(taskId)).HasPermision(TokenOf(account), perm.ToString());
+                Log(req, string.Format("task={0} perm={1} account={2}: {3} {4}", taskId, perm, account, allowed, takesPart ? "as one who takes part" : "by ACL " + TaskRSID(taskId)));
                 return Reply(req, allowed);
             });
         }

@@ -2,7 +2,8 @@
 // runs no engine: Post opens the steps that the start node's links lead to, Approve opens those
 // that the processed step's node's links lead to, and every other request records its comments
 // and changes the step or task it names in the plainest way its name says (DESIGN.md, "Tasks").
-// A request naming a task or step that isn't stored is refused with a message.
+// Only the owner of an open step of a task that isn't paused or stopped may process it. A request
+// naming a task or step that isn't stored is refused with a message.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,6 +22,18 @@ namespace BPMServer
         /// The step whose RecedeBack opened this one; -1 when none did.
         /// </summary>
         public int RecededFrom = -1;
+        /// <summary>
+        /// The step whose processing opened this one; -1 when none did.
+        /// </summary>
+        public int OpenedBy = -1;
+        /// <summary>
+        /// The account and full name that owned the step before PickupShareStep; null when not picked up.
+        /// </summary>
+        public string[] OwnerBeforePickup;
+        /// <summary>
+        /// IndicateTask or InformTask for a step that invites its owner; null for the others.
+        /// </summary>
+        public PackageType? Invitation;
 
         public override string ToString()
         {
@@ -33,6 +46,10 @@ namespace BPMServer
         public int TaskID;
         public BPMProcess Process;
         public string OwnerAccount;
+        /// <summary>
+        /// Paused or stopped: its steps can't be processed until it is continued or restarted.
+        /// </summary>
+        public bool Held;
         public List<StoredStep> Steps = new List<StoredStep>();
         public CommentItemCollection Comments = new CommentItemCollection();
     }
@@ -157,6 +174,56 @@ namespace BPMServer
             step.Step.HandlerFullName = FullNameOf(account);
         }
 
+        /// <summary>
+        /// Why the account can't process the step; null when it can: the step is open, its task
+        /// is not paused or stopped, and the account owns it.
+        /// </summary>
+        private static string CantProcess(Session s, StoredStep step)
+        {
+            if (step.Processed)
+                return "Step " + step.Step.StepID + " is already processed.";
+            if (step.Task.Held)
+                return "Task " + step.Task.TaskID + " is paused or stopped.";
+            if (!NameCompare.EquName(step.Step.OwnerAccount, s.Account))
+                return "Step " + step.Step.StepID + " is owned by " + step.Step.OwnerAccount + ", not " + s.Account + ".";
+            return null;
+        }
+
+        /// <summary>
+        /// Opens a step, owned by the account, at each node that the step's node links to.
+        /// </summary>
+        private List<StoredStep> OpenFrom(StoredStep from, string account)
+        {
+            List<StoredStep> opened = LinkedFrom(from.Task, from.Step.NodeName).Select(n => OpenStep(from.Task, n, account, null)).ToList();
+            foreach (StoredStep st in opened)
+                st.OpenedBy = from.Step.StepID;
+            return opened;
+        }
+
+        /// <summary>
+        /// Processes the step for the account, refusing when it can't, and opens the steps along
+        /// its node's links.
+        /// </summary>
+        private List<StoredStep> Advance(Session s, StoredStep step)
+        {
+            string cant = CantProcess(s, step);
+            if (cant != null)
+                throw new RefusedException(cant);
+            ProcessStep(step, s.Account);
+            return OpenFrom(step, s.Account);
+        }
+
+        /// <summary>
+        /// Closes the task's open steps that match, so that nobody can process them.
+        /// </summary>
+        private static StoredStep[] CloseOpen(StoredTask task, Func<StoredStep, bool> match)
+        {
+            StoredStep[] steps = task.Steps.Where(st => !st.Processed && match(st)).ToArray();
+            foreach (StoredStep st in steps)
+                st.Processed = true;
+            return steps;
+        }
+
         private static void SetOwner(StoredStep step, string memberFullName)
         {
             step.Step.OwnerFullName = memberFullName;
@@ -222,7 +289,7 @@ namespace BPMServer
             IEnumerable<StoredStep> steps = stepid == -1 ? (IEnumerable<StoredStep>)task.Steps : new[] { FindStep(stepid) };
             foreach (StoredStep step in steps.Where(st => st.Task == task))
             {
-                if (step.Processed || !NameCompare.EquName(step.Step.OwnerAccount, s.Account))
+                if (CantProcess(s, step) != null)
                     continue;
                 HumanProcessNode node = FindNode(task, step.Step.NodeName) as HumanProcessNode;
                 if (node != null && (node.Permision & perm) == perm)
@@ -259,7 +326,7 @@ namespace BPMServer
                 _tasks[task.TaskID] = task;
                 StoredStep first = OpenStep(task, start.Name, s.Account, null);
                 ProcessStep(first, s.Account);
-                List<StoredStep> opened = LinkedFrom(task, start.Name).Select(n => OpenStep(task, n, s.Account, null)).ToList();
+                List<StoredStep> opened = OpenFrom(first, s.Account);
                 Log(req, string.Format("process={0}: created task {1} of version {2} owned by {3}; step {4}; opened {5}",
                     process.Name, task.TaskID, process.Version, s.Account, first, Ids(opened)));
                 return Reply(req, new PostResult { TaskID = task.TaskID });
@@ -356,9 +423,9 @@ namespace BPMServer
             Handle(PackageType.CanProcess, (s, req) =>
             {
                 StoredStep step = StepArg(req);
-                bool can = !step.Processed && NameCompare.EquName(step.Step.OwnerAccount, s.Account);
-                Log(req, "stepid=" + step.Step.StepID + ": " + s.Account + (can ? " can" : " can't") + " process " + step);
-                return Reply(req, can);
+                string cant = CantProcess(s, step);
+                Log(req, "stepid=" + step.Step.StepID + ": " + (cant ?? s.Account + " can process " + step));
+                return Reply(req, cant == null);
             });
             Handle(PackageType.GetRecedableToSteps, (s, req) =>
             {
@@ -450,10 +517,7 @@ namespace BPMServer
                 StoredStep step = StepArg(req);
                 string comments = Str(req);
                 bool batch = Bool(req);
-                if (step.Processed)
-                    throw new RefusedException("Step " + step.Step.StepID + " is already processed.");
-                ProcessStep(step, s.Account);
-                List<StoredStep> opened = LinkedFrom(step.Task, step.Step.NodeName).Select(n => OpenStep(step.Task, n, s.Account, null)).ToList();
+                List<StoredStep> opened = Advance(s, step);
                 string said = Comment(s, step.Task, step.Step.StepID, comments);
                 Log(req, string.Format("stepid={0} batchApprove={1}: {2} processed {3}; opened {4}{5}", step.Step.StepID, batch, s.Account, step, Ids(opened), said));
                 return Reply(req, new PostResult { TaskID = step.Task.TaskID });
@@ -465,8 +529,9 @@ namespace BPMServer
                 Guid item = GuidArg(req);
                 string comments = Str(req);
                 StoredStep step = FindStep(BitConverter.ToInt32(item.ToByteArray(), 0));
+                List<StoredStep> opened = Advance(s, step);
                 string said = Comment(s, step.Task, step.Step.StepID, comments);
-                Log(req, string.Format("item={0}: step {1} of task {2}{3}", item, step, step.Task.TaskID, said));
+                Log(req, string.Format("item={0}: processed {1} of task {2}; opened {3}{4}", item, step, step.Task.TaskID, Ids(opened), said));
                 return Reply(req, new PostResult { TaskID = step.Task.TaskID });
             });
             Handle(PackageType.Transfer, (s, req) =>
@@ -490,13 +555,21 @@ namespace BPMServer
             Handle(PackageType.PickupShareStep, (s, req) =>
             {
                 StoredStep step = StepArg(req);
-                Log(req, "stepid=" + step.Step.StepID + ": gave the same step id; nothing changed");
+                step.OwnerBeforePickup = step.OwnerBeforePickup ?? new[] { step.Step.OwnerAccount, step.Step.OwnerFullName };
+                step.Step.OwnerAccount = s.Account;
+                step.Step.OwnerFullName = FullNameOf(s.Account);
+                Log(req, "stepid=" + step.Step.StepID + ": step owner now " + s.Account);
                 return Reply(req, step.Step.StepID);
             });
             Handle(PackageType.PutbackShareStep, (s, req) =>
             {
                 StoredStep step = StepArg(req);
-                Log(req, "stepid=" + step.Step.StepID + ": nothing changed");
+                if (step.OwnerBeforePickup == null)
+                    throw new RefusedException("Step " + step.Step.StepID + " wasn't picked up.");
+                step.Step.OwnerAccount = step.OwnerBeforePickup[0];
+                step.Step.OwnerFullName = step.OwnerBeforePickup[1];
+                step.OwnerBeforePickup = null;
+                Log(req, "stepid=" + step.Step.StepID + ": step owner now " + step.Step.OwnerAccount + " again");
                 return Reply(req);
             });
             // The from step is processed; a new step opens at each target step's node, owned by
@@ -517,12 +590,18 @@ namespace BPMServer
                     string.Join(",", to.Select(t => t.Step.StepID)), from, Ids(opened), said));
                 return Reply(req, Collect(opened));
             });
+            // The step is processed and a step opens at the node of the step it was receded from,
+            // owned by that step's owner.
             Handle(PackageType.DirectSend, (s, req) =>
             {
                 StoredStep step = StepArg(req);
-                StoredStep[] steps = step.Task.Steps.Where(st => st.Step.StepID == step.RecededFrom).ToArray();
-                Log(req, "stepid=" + step.Step.StepID + ": gave the step it was receded from " + Ids(steps) + "; nothing changed");
-                return Reply(req, Collect(steps));
+                StoredStep target = step.Task.Steps.FirstOrDefault(st => st.Step.StepID == step.RecededFrom);
+                if (target == null)
+                    throw new RefusedException("Step " + step.Step.StepID + " wasn't receded to from another step.");
+                ProcessStep(step, s.Account);
+                StoredStep opened = OpenStep(step.Task, target.Step.NodeName, target.Step.OwnerAccount, target.Step.OwnerFullName);
+                Log(req, string.Format("stepid={0}: processed {1}; opened {2}", step.Step.StepID, step, opened));
+                return Reply(req, Collect(new[] { opened }));
             });
             // The owner changes only when fromUid is the step owner's account; the reply says whether.
             Handle(PackageType.HandOverStep, (s, req) =>
@@ -618,33 +697,55 @@ namespace BPMServer
                 Log(req, string.Format("taskid={0}: reopened {1}{2}", task.TaskID, Ids(steps), said));
                 return Reply(req, Collect(steps));
             });
-            foreach (PackageType type in new[] { PackageType.Reject, PackageType.Abort, PackageType.DeleteTask, PackageType.ContinueTask })
+            // Reject and Abort end the task: its open steps close.
+            foreach (PackageType type in new[] { PackageType.Reject, PackageType.Abort })
                 Handle(type, (s, req) =>
                 {
                     StoredTask task = TaskArg(req);
                     string said = Comment(s, task, -1, Str(req));
-                    Log(req, "taskid=" + task.TaskID + ": nothing else changed" + said);
+                    Log(req, "taskid=" + task.TaskID + ": closed " + Ids(CloseOpen(task, st => true)) + said);
                     return Reply(req, task.TaskID);
                 });
-            // The restarted task goes back to its owner.
+            Handle(PackageType.DeleteTask, (s, req) =>
+            {
+                StoredTask task = TaskArg(req);
+                string comments = Str(req);
+                _tasks.Remove(task.TaskID);
+                foreach (StoredStep st in task.Steps)
+                    _steps.Remove(st.Step.StepID);
+                Log(req, string.Format("taskid={0} comments={1}: deleted the task and its steps", task.TaskID, comments));
+                return Reply(req, task.TaskID);
+            });
+            Handle(PackageType.ContinueTask, (s, req) =>
+            {
+                StoredTask task = TaskArg(req);
+                string said = Comment(s, task, -1, Str(req));
+                task.Held = false;
+                Log(req, "taskid=" + task.TaskID + ": its steps may be processed again" + said);
+                return Reply(req, task.TaskID);
+            });
+            // RecedeRestart and PickbackRestart close the open steps and open one at the start
+            // node, owned by the task's owner or by the caller.
             Handle(PackageType.RecedeRestart, (s, req) =>
             {
                 StoredTask task = TaskArg(req);
                 string said = Comment(s, task, -1, Str(req));
-                Log(req, "taskid=" + task.TaskID + ": gave the task's owner " + task.OwnerAccount + said);
+                StoredStep[] closed = CloseOpen(task, st => true);
+                StoredStep opened = OpenStep(task, StartNodeOf(task.Process).Name, task.OwnerAccount, null);
+                Log(req, string.Format("taskid={0}: closed {1}; opened {2}{3}", task.TaskID, Ids(closed), opened, said));
                 return Reply(req, UserOf(task.OwnerAccount));
             });
-            // The step picked back to restart is the task's first step, at the start node.
             Handle(PackageType.PickbackRestart, (s, req) =>
             {
                 StoredTask task = TaskArg(req);
                 string said = Comment(s, task, -1, Str(req));
-                StoredStep first = task.Steps[0];
-                Log(req, "taskid=" + task.TaskID + ": gave the first step " + first + said);
-                return Reply(req, first.Step);
+                StoredStep[] closed = CloseOpen(task, st => true);
+                StoredStep opened = OpenStep(task, StartNodeOf(task.Process).Name, s.Account, null);
+                Log(req, string.Format("taskid={0}: closed {1}; opened {2}{3}", task.TaskID, Ids(closed), opened, said));
+                return Reply(req, opened.Step);
             });
             // Picks back the latest step the account processed: a step opens at its node, owned
-            // by the account.
+            // by the account, and the steps its processing opened that are still open close.
             Handle(PackageType.PickBack, (s, req) =>
             {
                 StoredTask task = TaskArg(req);
@@ -653,8 +754,9 @@ namespace BPMServer
                 if (last == null)
                     throw new RefusedException(s.Account + " processed no step of task " + task.TaskID + ".");
                 string said = Comment(s, task, last.Step.StepID, comments);
+                StoredStep[] closed = CloseOpen(task, st => st.OpenedBy == last.Step.StepID);
                 StoredStep opened = OpenStep(task, last.Step.NodeName, s.Account, null);
-                Log(req, string.Format("taskid={0}: picked back {1}; opened {2}{3}", task.TaskID, last, opened, said));
+                Log(req, string.Format("taskid={0}: picked back {1}; closed {2}; opened {3}{4}", task.TaskID, last, Ids(closed), opened, said));
                 return Reply(req, opened.Step);
             });
             Handle(PackageType.PickbackStep, (s, req) =>
@@ -662,23 +764,26 @@ namespace BPMServer
                 StoredTask task = TaskArg(req);
                 StoredStep step = StepOf(task, Int(req));
                 string said = Comment(s, task, step.Step.StepID, Str(req));
+                StoredStep[] closed = CloseOpen(task, st => st.OpenedBy == step.Step.StepID);
                 StoredStep opened = OpenStep(task, step.Step.NodeName, s.Account, null);
-                Log(req, string.Format("taskid={0} stepid={1}: opened {2}{3}", task.TaskID, step.Step.StepID, opened, said));
+                Log(req, string.Format("taskid={0} stepid={1}: closed {2}; opened {3}{4}", task.TaskID, step.Step.StepID, Ids(closed), opened, said));
                 return Reply(req, opened.Step);
             });
             Handle(PackageType.PublicTask, (s, req) =>
             {
                 StoredTask task = TaskArg(req);
-                string account = Str(req);
-                Log(req, string.Format("taskid={0} account={1}: gave that user; nothing changed", task.TaskID, account));
-                return Reply(req, UserOf(AccountOfFullName(account)));
+                string account = AccountOfFullName(Str(req));
+                GrantRead(task, SIDType.Account, OrgSIDFromName(SIDType.Account, account));
+                Log(req, string.Format("taskid={0} account={1}: granted Read on the task", task.TaskID, account));
+                return Reply(req, UserOf(account));
             });
             Handle(PackageType.PublicTaskExt, (s, req) =>
             {
                 StoredTask task = TaskArg(req);
                 SIDType sidType = EnumArg<SIDType>(req);
                 string sid = Str(req);
-                Log(req, string.Format("taskid={0} sidType={1} sid={2} ({3}): nothing changed", task.TaskID, sidType, sid, OrgNameFromSID(sidType, sid)));
+                GrantRead(task, sidType, sid);
+                Log(req, string.Format("taskid={0} sidType={1} sid={2} ({3}): granted Read on the task", task.TaskID, sidType, sid, OrgNameFromSID(sidType, sid)));
                 return Reply(req, task.TaskID);
             });
             foreach (PackageType type in new[] { PackageType.IndicateTask, PackageType.InformTask })
@@ -686,15 +791,24 @@ namespace BPMServer
                 {
                     StoredTask task = TaskArg(req);
                     string said = Comment(s, task, -1, Str(req));
-                    BPMObjectNameCollection accounts = Names(req);
-                    Log(req, string.Format("taskid={0} accounts={1}: gave those users{2}", task.TaskID, string.Join(",", accounts), said));
-                    return Reply(req, Users(accounts.Select(AccountOfFullName)));
+                    string[] accounts = Names(req).Select(AccountOfFullName).ToArray();
+                    string node = task.Steps[task.Steps.Count - 1].Step.NodeName;
+                    List<StoredStep> opened = accounts.Select(a => OpenStep(task, node, a, null)).ToList();
+                    foreach (StoredStep st in opened)
+                        st.Invitation = req.Type;
+                    Log(req, string.Format("taskid={0} accounts={1}: opened {2}{3}", task.TaskID, string.Join(",", accounts), Ids(opened), said));
+                    return Reply(req, Users(accounts));
                 });
-            foreach (PackageType type in new[] { PackageType.CancelIndicateTask, PackageType.CancelInformTask })
-                Handle(type, (s, req) =>
+            // A cancel removes a step that the matching invitation opened.
+            foreach (PackageType[] types in new[] { new[] { PackageType.CancelIndicateTask, PackageType.IndicateTask }, new[] { PackageType.CancelInformTask, PackageType.InformTask } })
+                Handle(types[0], (s, req) =>
                 {
                     StoredStep step = StepArg(req);
-                    Log(req, "stepid=" + step.Step.StepID + ": nothing changed");
+                    if (step.Invitation != types[1])
+                        throw new RefusedException("Step " + step.Step.StepID + " wasn't opened by " + types[1] + ".");
+                    step.Task.Steps.Remove(step);
+                    _steps.Remove(step.Step.StepID);
+                    Log(req, "stepid=" + step.Step.StepID + ": removed " + step);
                     return Reply(req, step.Step.StepID);
                 });
             // The task's open steps owned by fromUid (an account) pass to the member.
@@ -718,7 +832,9 @@ namespace BPMServer
                     foreach (int id in ids)
                         if (!_tasks.ContainsKey(id))
                             throw new RefusedException("Task " + id + " doesn't exist.");
-                    Log(req, "taskids=" + string.Join(",", ids) + ": nothing changed");
+                    foreach (int id in ids)
+                        _tasks[id].Held = req.Type != PackageType.Restart;
+                    Log(req, "taskids=" + string.Join(",", ids) + (req.Type == PackageType.Restart ? ": steps may be processed again" : ": steps can't be processed"));
                     return Reply(req, ids);
                 });
             Handle(PackageType.ResetPermission, (s, req) =>

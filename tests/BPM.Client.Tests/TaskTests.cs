@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using BPM.Client;
+using BPM.Client.Security;
 using BPM.Client.TaskTrace;
 using Xunit;
 
@@ -74,16 +75,16 @@ namespace BPM.Client.Tests
             Assert.Equal("Check", Assert.Single(BPMTask.GetUnFinishedHumanSteps(cn, id)).NodeName);
             Assert.Equal(new[] { "Start", "Check", "Sign" }, Names(BPMTask.GetAllHumanNodesInProcessDefine(cn, id), n => n.Name));
 
+            Assert.Equal("Start", Assert.Single(BPMTask.GetPickbackableSteps(cn, id)).NodeName);
+            BPMProcStep forecast = Assert.Single(BPMTask.GetForecastSteps(cn, id, "<Data/>"));
+            Assert.Equal(new object[] { "Sign", -1 }, new object[] { forecast.NodeName, forecast.StepID });
+
             Assert.Empty(BPMTask.GetComments(cn, id));
             BPMTask.Reject(cn, id, "looked at it");
             CommentItem comment = Assert.Single(BPMTask.GetComments(cn, id, path));
             Assert.Equal(new object[] { "alice", "looked at it", -1 }, new object[] { comment.Account, comment.Comment, comment.StepID });
             Assert.True((DateTime.Now - comment.Date).TotalMinutes < 1);
             Assert.Single(BPMTask.GetComments(cn, id));
-
-            Assert.Equal("Start", Assert.Single(BPMTask.GetPickbackableSteps(cn, id)).NodeName);
-            BPMProcStep forecast = Assert.Single(BPMTask.GetForecastSteps(cn, id, "<Data/>"));
-            Assert.Equal(new object[] { "Sign", -1 }, new object[] { forecast.NodeName, forecast.StepID });
             cn.Close();
         }
 
@@ -156,21 +157,17 @@ namespace BPM.Client.Tests
             int start = StepAt(cn, id, "Start"), check = StepAt(cn, id, "Check");
             Guid item = new Guid(check, 0, 0, new byte[8]);
             Assert.Equal(id, BPMTask.ClickToProcess(cn, item, "clicked").TaskID);
-            Assert.Equal(id, BPMTask.ClickToProcess(cn, item).TaskID);
             Assert.Equal("bob", BPMProcStep.Transfer(cn, check, "/Org/bob", "to bob").Account);
             Assert.Equal("/Org/bob", BPMProcStep.Load(cn, check).OwnerFullName);
             Assert.Equal("/Org/carol", BPMProcStep.AssignOwner(cn, check, "/Org/carol", "to carol"));
             Assert.True(BPMProcStep.HandOverStep(cn, check, "carol", "/Org/alice", "back"));
             Assert.False(BPMProcStep.HandOverStep(cn, check, "carol", "/Org/bob", null));
             Assert.Equal("alice", BPMProcStep.Load(cn, check).OwnerAccount);
-            Assert.Equal(check, BPMProcStep.PickupShareStep(cn, check));
-            BPMProcStep.PutbackShareStep(cn, check);
 
             BPMProcStep receded = Assert.Single(BPMProcStep.RecedeBack(cn, check, new[] { start }, "recede"));
             Assert.Equal(new object[] { "Start", "alice" }, new object[] { receded.NodeName, receded.OwnerAccount });
             Assert.Equal("alice", BPMProcStep.Load(cn, check).HandlerAccount);
             Assert.Equal(check, Assert.Single(BPMProcStep.GetDirectSendTargetSteps(cn, receded.StepID)).StepID);
-            Assert.Equal(check, Assert.Single(BPMProcStep.DirectSend(cn, receded.StepID)).StepID);
             Assert.Equal("alice", Assert.Single(BPMProcStep.Remind(cn, receded.StepID, null, "hurry")).Account);
             BPMObjectNameCollection uids = new BPMObjectNameCollection { "bob", "carol" };
             Assert.Equal(new[] { "bob", "carol" }, Names(BPMProcStep.Remind(cn, receded.StepID, uids, "both"), u => u.Account));
@@ -202,33 +199,114 @@ namespace BPM.Client.Tests
             Assert.Equal("Check", Assert.Single(BPMTask.Repair(cn, id, new[] { sign.StepID }, new BPMObjectNameCollection { "Check" }, "repair")).NodeName);
             Assert.Equal(start, Assert.Single(BPMTask.ReActive(cn, id, new[] { start }, "reactive")).StepID);
             Assert.Null(BPMProcStep.Load(cn, start).HandlerAccount);
-            BPMTask.Reject(cn, id, "reject");
-            Assert.Equal("alice", BPMTask.RecedeRestart(cn, id, "recede restart").Account);
-            BPMTask.Abort(cn, id, "abort");
-            BPMTask.Delete(cn, id, "delete");
-            Assert.Equal(start, BPMTask.PickBackRestart(cn, id, "pickback restart").StepID);
-            Assert.Equal("Sign", BPMTask.PickBack(cn, id, "pickback").NodeName);
-            Assert.Equal("Start", BPMTask.PickBack(cn, id, start, "pickback step").NodeName);
-            BPMTask.Continue(cn, id, "continue");
-            Assert.Equal("dave", BPMTask.Public(cn, id, "/Org/dave").Account);
-            BPMTask.PublicExt(cn, id, SIDType.Account, "S_AC_dave");
-            BPMObjectNameCollection bob = new BPMObjectNameCollection { "/Org/bob" };
-            Assert.Equal("bob", Assert.Single(BPMTask.InviteIndicate(cn, id, bob, "indicate")).Account);
-            BPMTask.CancelInviteIndicate(cn, check);
-            Assert.Equal("bob", Assert.Single(BPMTask.Inform(cn, id, bob, "inform")).Account);
-            BPMTask.CancelInform(cn, check);
             BPMTask.HandOverRequest(cn, id, "alice", "/Org/erin", "hand over request");
             BPMStepCollection handed = BPMTask.HandOverTask(cn, id, "erin", "/Org/frank", "hand over task");
-            Assert.Equal(4, handed.Count);
+            Assert.Equal(new[] { "Start", "Check" }, Names(handed, s => s.NodeName));
             Assert.All(handed, s => Assert.Equal("/Org/frank", s.OwnerFullName));
-            BPMTask.Pause(cn, new[] { id });
-            BPMTask.Stop(cn, new[] { id });
-            BPMTask.Restart(cn, new[] { id });
             BPMTask.ResetPermision(cn, id);
 
-            Assert.Equal(new[] { "jump", "repair", "reactive", "reject", "recede restart", "abort", "delete", "pickback restart",
-                "pickback", "pickback step", "continue", "indicate", "inform", "hand over request", "hand over task" },
+            Assert.Equal(new[] { "jump", "repair", "reactive", "hand over request", "hand over task" },
                 Names(BPMTask.GetComments(cn, id), c => c.Comment));
+            cn.Close();
+        }
+
+        private static int[] OpenStepIDs(BPMConnection cn, int taskid)
+        {
+            return BPMTask.GetUnFinishedHumanSteps(cn, taskid).Select(s => s.StepID).ToArray();
+        }
+
+        [Fact]
+        public void DeletedEndedAndHeldTasksCantBeProcessedUntilContinued()
+        {
+            BPMConnection cn = StandIn.Connect("alice");
+            foreach (Action<int> end in new Action<int>[] { i => BPMTask.Reject(cn, i), i => BPMTask.Abort(cn, i, "abort") })
+            {
+                int ended = PostTask(cn);
+                int open = StepAt(cn, ended, "Check");
+                end(ended);
+                Assert.Empty(OpenStepIDs(cn, ended));
+                Assert.False(BPMProcStep.CanProcess(cn, open));
+                Assert.Contains("already processed", Assert.Throws<BPMException>(() => BPMProcStep.Approve(cn, open)).Message);
+            }
+
+            int id = PostTask(cn), id2 = PostTask(cn);
+            int check = StepAt(cn, id, "Check"), check2 = StepAt(cn, id2, "Check");
+            BPMConnection bob = StandIn.Connect("bob");
+            Assert.Contains("owned by alice", Assert.Throws<BPMException>(() => BPMProcStep.Approve(bob, check)).Message);
+            bob.Close();
+            BPMTask.Pause(cn, new[] { id });
+            BPMTask.Stop(cn, new[] { id2 });
+            Assert.False(BPMProcStep.CanProcess(cn, check2));
+            Assert.Contains("paused or stopped", Assert.Throws<BPMException>(() => BPMProcStep.Approve(cn, check)).Message);
+            BPMTask.Continue(cn, id);
+            BPMTask.Restart(cn, new[] { id2 });
+            Assert.True(BPMProcStep.CanProcess(cn, check2));
+            Assert.Equal(id, BPMProcStep.Approve(cn, check).TaskID);
+
+            BPMTask.Delete(cn, id, "delete");
+            Assert.Equal("Task " + id + " doesn't exist.", Assert.Throws<BPMException>(() => BPMTask.Load(cn, id)).Message);
+            Assert.Equal("Step " + check + " doesn't exist.", Assert.Throws<BPMException>(() => BPMProcStep.Load(cn, check)).Message);
+            cn.Close();
+        }
+
+        [Fact]
+        public void StepActionsOpenCloseAndHandOverTheStepsThatLaterRequestsSee()
+        {
+            BPMConnection cn = StandIn.Connect("alice");
+            int id = PostTask(cn);
+            int start = StepAt(cn, id, "Start"), check = StepAt(cn, id, "Check");
+            BPMProcStep picked = BPMTask.PickBack(cn, id, start, null);
+            Assert.Equal(new[] { "Start", "alice" }, new[] { picked.NodeName, picked.OwnerAccount });
+            Assert.Equal(new[] { picked.StepID }, OpenStepIDs(cn, id));
+            BPMTask.ClickToProcess(cn, new Guid(picked.StepID, 0, 0, new byte[8]), "clicked");
+            Assert.Equal("Check", Assert.Single(BPMTask.GetUnFinishedHumanSteps(cn, id)).NodeName);
+            picked = BPMTask.PickBack(cn, id, "pickback");
+            Assert.Equal("Start", picked.NodeName);
+            Assert.Equal(new[] { picked.StepID }, OpenStepIDs(cn, id));
+
+            BPMConnection bob = StandIn.Connect("bob");
+            Assert.Equal(picked.StepID, BPMProcStep.PickupShareStep(bob, picked.StepID));
+            Assert.True(BPMProcStep.CanProcess(bob, picked.StepID));
+            BPMProcStep.PutbackShareStep(bob, picked.StepID);
+            Assert.Equal("alice", BPMProcStep.Load(cn, picked.StepID).OwnerAccount);
+
+            BPMProcStep receded = Assert.Single(BPMProcStep.RecedeBack(cn, picked.StepID, new[] { check }, null));
+            BPMProcStep sent = Assert.Single(BPMProcStep.DirectSend(cn, receded.StepID));
+            Assert.Equal(new[] { "Start", "alice" }, new[] { sent.NodeName, sent.OwnerAccount });
+            Assert.Equal(new[] { sent.StepID }, OpenStepIDs(cn, id));
+
+            BPMProcStep restarted = BPMTask.PickBackRestart(bob, id, null);
+            Assert.Equal(new[] { "Start", "bob" }, new[] { restarted.NodeName, restarted.OwnerAccount });
+            Assert.Equal(new[] { restarted.StepID }, OpenStepIDs(cn, id));
+            Assert.Equal("alice", BPMTask.RecedeRestart(bob, id).Account);
+            BPMProcStep again = Assert.Single(BPMTask.GetUnFinishedHumanSteps(cn, id));
+            Assert.Equal(new[] { "Start", "alice" }, new[] { again.NodeName, again.OwnerAccount });
+            bob.Close();
+            cn.Close();
+        }
+
+        [Fact]
+        public void PublishingGrantsReadAndInvitationsAddStepsThatCancelsRemove()
+        {
+            BPMConnection cn = StandIn.Connect("alice");
+            int id = PostTask(cn);
+            int check = StepAt(cn, id, "Check");
+            BPMProcStep.Transfer(cn, check, "/Org/bob", null);
+            BPMTask.Public(cn, id, "/Org/dave");
+            BPMTask.PublicExt(cn, id, SIDType.Account, "S_AC_erin");
+            foreach (string reader in new[] { "alice", "bob", "dave", "erin" })
+                Assert.True(SecurityManager.CheckTaskAccessPermision(cn, id, BPMPermision.Read, reader));
+            Assert.False(SecurityManager.CheckTaskAccessPermision(cn, id, BPMPermision.Read, "frank"));
+
+            BPMTask.InviteIndicate(cn, id, new BPMObjectNameCollection { "/Org/gina" }, "indicate");
+            BPMTask.Inform(cn, id, new BPMObjectNameCollection { "/Org/hank" }, "inform");
+            BPMStepCollection steps = BPMTask.GetAllSteps(cn, id);
+            Assert.Equal(new[] { "alice", "bob", "gina", "hank" }, Names(steps, s => s.OwnerAccount));
+            Assert.Throws<BPMException>(() => BPMTask.CancelInform(cn, steps[2].StepID));
+            Assert.Throws<BPMException>(() => BPMTask.CancelInviteIndicate(cn, check));
+            BPMTask.CancelInviteIndicate(cn, steps[2].StepID);
+            BPMTask.CancelInform(cn, steps[3].StepID);
+            Assert.Equal(new[] { "Start", "Check" }, Names(BPMTask.GetAllSteps(cn, id), s => s.NodeName));
             cn.Close();
         }
 
