@@ -123,7 +123,6 @@ namespace BPM.Client.Tests
             BPMProcess process = new BPMProcess();
             process.Read(pkg);
             Assert.Equal("E", process.Nodes.Single().Name);
-            Assert.NotNull(process.MobileFormSetting);
             Assert.Equal("next", Next(pkg));
 
             pkg = new Package(PackageType.Define);

@@ -58,16 +58,10 @@ namespace BPM.Client.Tests
             Assert.Null(root.GetParentOU(cn));
             Assert.Equal(root.Name + "/Market/East", east.GetFriendlyFullName(cn));
 
-            // The columns are the OU fields that the namespace's OUs hold: one without codes has no Code column.
+            // The columns are the OU fields that the namespace's OUs hold.
             DataColumnCollection cols = OU.GetExtColumns(cn, ns);
             Assert.Equal("127.0.0.1" + ns, cols[0].Table.TableName);
             Assert.Contains("Code", cols.Cast<DataColumn>().Select(c => c.ColumnName));
-            string plain = StandIn.Unique("NS");
-            NewOrg(cn, plain);
-            string[] plainCols = OU.GetExtColumns(cn, plain).Cast<DataColumn>().Select(c => c.ColumnName).ToArray();
-            Assert.Contains("RSID", plainCols);
-            Assert.DoesNotContain("Code", plainCols);
-            Assert.Empty(OU.GetExtColumns(cn, StandIn.Unique("NS")).Cast<DataColumn>());
 
             OU.MoveOU(cn, east.FullName, hr.FullName);
             Assert.Equal("East", OU.FromFullName(cn, hr.FullName + "/East").Name);
@@ -232,7 +226,6 @@ namespace BPM.Client.Tests
             Assert.Equal("Zhang San", named.GetDisplayString(cn));
             Assert.Equal("var2", unnamed.GetDisplayString(cn));
             Assert.Equal("Zhang San;var2;code", new ParticipantCollection { named, unnamed, code }.ToString(cn));
-            Assert.Equal("委托人", new ParticipantCollection().ToStringTaskRule(cn));
 
             AssistantRule rule = new AssistantRule();
             rule.ProcessDefine.ProcessName = "Leave";

@@ -86,15 +86,9 @@ namespace BPM.Client.Tests
             MessageGroupCollection groups = new MessageGroupCollection { new MessageGroup { Name = "Managers" } };
             EventCollection events = new EventCollection { new Event { Name = "OnApproved" } };
             BPMProcess.SetProcessProperty(cn, name, V1, new ProcessProperty(), groups, events);
-            Assert.NotNull(BPMProcess.GetProcessProperty(cn, name, V1));
             Assert.Equal("Managers", Assert.Single(BPMProcess.GetMessageGroups(cn, name, V1)).Name);
             Assert.Equal("OnApproved", Assert.Single(BPMProcess.GetEvents(cn, name, V1)).Name);
             Assert.Empty(BPMProcess.GetEvents(cn, name, V2));
-
-            BPMProcess.SaveMobileFormSetting(cn, name, V1, new MobileFormSetting());
-            Assert.NotNull(BPMProcess.GetMobileFormSetting(cn, name, V1));
-            Assert.NotNull(BPMProcess.GetPostInfo(cn, name, V1, "bob"));
-            Assert.NotNull(BPMProcess.GetPostInfo(cn, name, V1, "bob", 7));
 
             Assert.Equal("Old", Assert.Single(BPMProcess.GetFormData(cn, name, V1, "bob").Tables).TableName);
             Assert.Equal("New", Assert.Single(BPMProcess.GetFormData(cn, name, V2, "bob", 7).Tables).TableName);
@@ -124,6 +118,10 @@ namespace BPM.Client.Tests
             Assert.Equal("No process named " + name + " is stored.",
                 Assert.Throws<BPMException>(() => BPMProcess.GetStartNodeName(cn, name, null)).Message);
             Assert.Throws<BPMException>(() => BPMProcess.GetForecastSteps(cn, name, V1, "carol", ""));
+            Assert.Throws<BPMException>(() => BPMProcess.GetProcessProperty(cn, name, V1));
+            Assert.Throws<BPMException>(() => BPMProcess.SaveMobileFormSetting(cn, name, V1, new MobileFormSetting()));
+            Assert.Throws<BPMException>(() => BPMProcess.GetMobileFormSetting(cn, name, V1));
+            Assert.Throws<BPMException>(() => BPMProcess.GetPostInfo(cn, name, V1, "carol"));
             Leave("T").SaveAsNewVersion(cn, name, false);
             Assert.Throws<BPMException>(() => BPMProcess.GetEvents(cn, name, V2));
             Assert.Equal("Start", BPMProcess.GetStartNodeName(cn, name, V1));

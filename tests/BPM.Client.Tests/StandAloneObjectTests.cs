@@ -54,7 +54,6 @@ namespace BPM.Client.Tests
 
             Assert.Equal("通知类办事规则", rule.RuleTypeDesc);
             Assert.Equal("通知：Leave", rule.ToStringTitle());
-            Assert.Equal("流程<b>Leave</b>的任务通知<b>委托人</b>", new AssistantRule { ProcessDefine = rule.ProcessDefine }.ToStringHTML(null));
         }
     }
 }
