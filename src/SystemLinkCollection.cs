@@ -14,7 +14,11 @@ namespace BPM.Client
 
         private SystemLink TryGetItem(SystemLinkType linkType)
         {
-            return Find(link => link.LinkType == linkType);
+            foreach (SystemLink link in this)
+            {
+                if (link.LinkType == linkType) return link;
+            }
+            return null;
         }
 
         /// <summary>
@@ -35,11 +39,11 @@ namespace BPM.Client
         /// </summary>
         public void Regular(SystemLinkType[] supportedTypes)
         {
-            SystemLinkType[] supported = supportedTypes ?? new SystemLinkType[0];
             for (int i = Count - 1; i >= 0; i--)
             {
                 SystemLink link = this[i];
-                if (Array.IndexOf(supported, link.LinkType) < 0 || FindIndex(l => l.LinkType == link.LinkType) < i)
+                // A later link of a type already there goes; the first of each type stays.
+                if (supportedTypes == null || Array.IndexOf(supportedTypes, link.LinkType) < 0 || IndexOf(TryGetItem(link.LinkType)) < i)
                     RemoveAt(i);
             }
         }

@@ -13,15 +13,5 @@ namespace BPM.Client
         public abstract string ToStringTitle();
 
         public abstract string ToStringHTML(BPMConnection cn);
-
-        public override void Write(Package pkg)
-        {
-            base.Write(pkg);
-        }
-
-        public override void Read(Package pkg)
-        {
-            base.Read(pkg);
-        }
     }
 }

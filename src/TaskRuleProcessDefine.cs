@@ -28,7 +28,9 @@ namespace BPM.Client
 
         public override string ToString()
         {
-            return _processName ?? string.Empty;
+            if (_processName == null)
+                return string.Empty;
+            return _processName;
         }
     }
 }

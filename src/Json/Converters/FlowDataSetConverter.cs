@@ -45,7 +45,9 @@ namespace BPM.Client.Json.Converters
 
         private static string[] Split(string fields)
         {
-            return (fields ?? string.Empty).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            if (fields == null)
+                return new string[0];
+            return fields.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         public override bool CanConvert(Type objectType)
