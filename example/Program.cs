@@ -88,7 +88,7 @@ namespace Example
                 Console.WriteLine("  step {0} {1}, owner {2}, handled by {3}", step.StepID, step.NodeName, step.OwnerDisplayName, step.HandlerDisplayName);
             Console.WriteLine("Comments of task {0}:", taskid);
             foreach (CommentItem comment in BPMTask.GetComments(cn, taskid))
-                Console.WriteLine("  {0:u} {1} on step {2}: {3}", comment.Date, comment.Account, comment.StepID, comment.Comment);
+                Console.WriteLine("  {0:yyyy-MM-dd HH:mm:ss} {1} on step {2}: {3}", comment.Date, comment.Account, comment.StepID, comment.Comment);
         }
     }
 }
