@@ -165,10 +165,12 @@ namespace BPM.Client.Tests
             int task = new Random().Next(1000000, int.MaxValue);
             ACL taskAcl = new ACL();
             taskAcl.ACEs.Add(Ace(SIDType.Account, "S_AC_bob", "Read"));
+            taskAcl.ACEs.Add(Ace(SIDType.Role, ouAndRole[1], "Write"));
             SecurityManager.SaveACL(cn, SecurityResType.Process, null, StandInServer.TaskRSID(task), taskAcl);
             Assert.True(SecurityManager.CheckTaskAccessPermision(cn, task, BPMPermision.Read, "bob"));
             Assert.False(SecurityManager.CheckTaskAccessPermision(cn, task, BPMPermision.Write, "bob"));
             Assert.False(SecurityManager.CheckTaskAccessPermision(cn, task, BPMPermision.Read, account));
+            Assert.True(SecurityManager.CheckTaskAccessPermision(cn, task, BPMPermision.Write, account));
             cn.Close();
         }
 
