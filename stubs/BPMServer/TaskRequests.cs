@@ -726,24 +726,17 @@ namespace BPMServer
             });
             // RecedeRestart and PickbackRestart close the open steps and open one at the start
             // node, owned by the task's owner or by the caller.
-            Handle(PackageType.RecedeRestart, (s, req) =>
-            {
-                StoredTask task = TaskArg(req);
-                string said = Comment(s, task, -1, Str(req));
-                StoredStep[] closed = CloseOpen(task, st => true);
-                StoredStep opened = OpenStep(task, StartNodeOf(task.Process).Name, task.OwnerAccount, null);
-                Log(req, string.Format("taskid={0}: closed {1}; opened {2}{3}", task.TaskID, Ids(closed), opened, said));
-                return Reply(req, UserOf(task.OwnerAccount));
-            });
-            Handle(PackageType.PickbackRestart, (s, req) =>
-            {
-                StoredTask task = TaskArg(req);
-                string said = Comment(s, task, -1, Str(req));
-                StoredStep[] closed = CloseOpen(task, st => true);
-                StoredStep opened = OpenStep(task, StartNodeOf(task.Process).Name, s.Account, null);
-                Log(req, string.Format("taskid={0}: closed {1}; opened {2}{3}", task.TaskID, Ids(closed), opened, said));
-                return Reply(req, opened.Step);
-            });
+            foreach (PackageType type in new[] { PackageType.RecedeRestart, PackageType.PickbackRestart })
+                Handle(type, (s, req) =>
+                {
+                    StoredTask task = TaskArg(req);
+                    string said = Comment(s, task, -1, Str(req));
+                    string owner = req.Type == PackageType.RecedeRestart ? task.OwnerAccount : s.Account;
+                    StoredStep[] closed = CloseOpen(task, st => true);
+                    StoredStep opened = OpenStep(task, StartNodeOf(task.Process).Name, owner, null);
+                    Log(req, string.Format("taskid={0}: closed {1}; opened {2}{3}", task.TaskID, Ids(closed), opened, said));
+                    return req.Type == PackageType.RecedeRestart ? Reply(req, UserOf(owner)) : Reply(req, opened.Step);
+                });
             // Picks back the latest step the account processed: a step opens at its node, owned
             // by the account, and the steps its processing opened that are still open close.
             Handle(PackageType.PickBack, (s, req) =>
