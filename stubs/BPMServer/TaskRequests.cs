@@ -202,7 +202,7 @@ namespace BPMServer
 
         /// <summary>
         /// Processes the step for the account, refusing when it can't, and opens the steps along
-        /// its node's links.
+        /// its node's links; a step that an invitation opened opens none.
         /// </summary>
         private List<StoredStep> Advance(Session s, StoredStep step)
         {
@@ -210,7 +210,7 @@ namespace BPMServer
             if (cant != null)
                 throw new RefusedException(cant);
             ProcessStep(step, s.Account);
-            return OpenFrom(step, s.Account);
+            return step.Invitation == null ? OpenFrom(step, s.Account) : new List<StoredStep>();
         }
 
         /// <summary>
@@ -430,8 +430,8 @@ namespace BPMServer
             Handle(PackageType.GetRecedableToSteps, (s, req) =>
             {
                 StoredStep step = StepArg(req);
-                StoredStep[] steps = step.Task.Steps.Where(st => st.Processed && st != step).ToArray();
-                Log(req, "stepid=" + step.Step.StepID + ": gave the task's processed steps " + Ids(steps));
+                StoredStep[] steps = step.Task.Steps.Where(st => st.Processed && st.Step.HandlerAccount != null && st != step).ToArray();
+                Log(req, "stepid=" + step.Step.StepID + ": gave the task's handled steps " + Ids(steps));
                 return Reply(req, Collect(steps));
             });
             // Direct send goes back to the step that receded to this one.
@@ -578,12 +578,15 @@ namespace BPMServer
             {
                 StoredStep from = StepArg(req);
                 StoredStep[] to = StepsArg(req, from.Task);
+                if (from.Task.Held)
+                    throw new RefusedException("Task " + from.Task.TaskID + " is paused or stopped.");
                 string said = Comment(s, from.Task, from.Step.StepID, Str(req));
                 ProcessStep(from, s.Account);
                 List<StoredStep> opened = to.Select(t =>
                 {
                     StoredStep n = OpenStep(from.Task, t.Step.NodeName, t.Step.OwnerAccount, t.Step.OwnerFullName);
                     n.RecededFrom = from.Step.StepID;
+                    n.OpenedBy = from.Step.StepID;
                     return n;
                 }).ToList();
                 Log(req, string.Format("fromStepId={0} toStepIds={1}: processed {2}; opened {3}{4}", from.Step.StepID,
@@ -598,8 +601,11 @@ namespace BPMServer
                 StoredStep target = step.Task.Steps.FirstOrDefault(st => st.Step.StepID == step.RecededFrom);
                 if (target == null)
                     throw new RefusedException("Step " + step.Step.StepID + " wasn't receded to from another step.");
+                if (step.Task.Held)
+                    throw new RefusedException("Task " + step.Task.TaskID + " is paused or stopped.");
                 ProcessStep(step, s.Account);
                 StoredStep opened = OpenStep(step.Task, target.Step.NodeName, target.Step.OwnerAccount, target.Step.OwnerFullName);
+                opened.OpenedBy = step.Step.StepID;
                 Log(req, string.Format("stepid={0}: processed {1}; opened {2}", step.Step.StepID, step, opened));
                 return Reply(req, Collect(new[] { opened }));
             });
@@ -663,6 +669,7 @@ namespace BPMServer
                 string comments = Str(req);
                 int stepid = Int(req);
                 StoredStep jumped = stepid == -1 ? null : StepOf(task, stepid);
+                FindNode(task, toNode);
                 string said = Comment(s, task, stepid, comments);
                 foreach (StoredStep f in from)
                     ProcessStep(f, s.Account);
@@ -675,8 +682,11 @@ namespace BPMServer
             {
                 StoredTask task = TaskArg(req);
                 StoredStep[] close = StepsArg(req, task);
-                string said = Comment(s, task, -1, Str(req));
+                string comments = Str(req);
                 BPMObjectNameCollection names = Names(req);
+                foreach (string n in names)
+                    FindNode(task, n);
+                string said = Comment(s, task, -1, comments);
                 foreach (StoredStep c in close)
                     ProcessStep(c, s.Account);
                 List<StoredStep> opened = names.Select(n => OpenStep(task, n, s.Account, null)).ToList();

@@ -175,6 +175,8 @@ namespace BPM.Client.Tests
             CommentItemCollection comments = BPMTask.GetComments(cn, id);
             Assert.Equal(new[] { "clicked", "to bob", "to carol", "back", "recede", "hurry", "both" }, Names(comments, c => c.Comment));
             Assert.Equal(check, comments[0].StepID);
+            BPMTask.PickBack(cn, id, null);
+            Assert.Equal("Check", Assert.Single(BPMTask.GetUnFinishedHumanSteps(cn, id)).NodeName);
             cn.Close();
         }
 
@@ -193,6 +195,9 @@ namespace BPM.Client.Tests
             Assert.Equal(new[] { true, false, true },
                 BPMTask.TaskOptPermCheckExt(cn, id, check, new[] { NodePermision.Read, NodePermision.Erase, NodePermision.Check }));
 
+            Assert.Contains("has no node", Assert.Throws<BPMException>(() => BPMTask.Jump(cn, id, check, new[] { check }, "Sgn", "typo")).Message);
+            Assert.Contains("has no node", Assert.Throws<BPMException>(() => BPMTask.Repair(cn, id, new[] { check }, new BPMObjectNameCollection { "Sign", "Sgn" }, "typo")).Message);
+            Assert.Equal(new[] { check }, OpenStepIDs(cn, id));
             BPMProcStep sign = BPMTask.Jump(cn, id, check, new[] { check }, "Sign", "jump");
             Assert.Equal("Sign", sign.NodeName);
             Assert.Equal("alice", BPMProcStep.Load(cn, check).HandlerAccount);
@@ -238,6 +243,7 @@ namespace BPM.Client.Tests
             BPMTask.Stop(cn, new[] { id2 });
             Assert.False(BPMProcStep.CanProcess(cn, check2));
             Assert.Contains("paused or stopped", Assert.Throws<BPMException>(() => BPMProcStep.Approve(cn, check)).Message);
+            Assert.Contains("paused or stopped", Assert.Throws<BPMException>(() => BPMProcStep.RecedeBack(cn, check, new[] { StepAt(cn, id, "Start") }, null)).Message);
             BPMTask.Continue(cn, id);
             BPMTask.Restart(cn, new[] { id2 });
             Assert.True(BPMProcStep.CanProcess(cn, check2));
@@ -258,6 +264,7 @@ namespace BPM.Client.Tests
             BPMProcStep picked = BPMTask.PickBack(cn, id, start, null);
             Assert.Equal(new[] { "Start", "alice" }, new[] { picked.NodeName, picked.OwnerAccount });
             Assert.Equal(new[] { picked.StepID }, OpenStepIDs(cn, id));
+            Assert.Equal(new[] { start }, BPMProcStep.GetRecedableToSteps(cn, picked.StepID).Select(s => s.StepID));
             BPMTask.ClickToProcess(cn, new Guid(picked.StepID, 0, 0, new byte[8]), "clicked");
             Assert.Equal("Check", Assert.Single(BPMTask.GetUnFinishedHumanSteps(cn, id)).NodeName);
             picked = BPMTask.PickBack(cn, id, "pickback");
@@ -274,6 +281,7 @@ namespace BPM.Client.Tests
             BPMProcStep sent = Assert.Single(BPMProcStep.DirectSend(cn, receded.StepID));
             Assert.Equal(new[] { "Start", "alice" }, new[] { sent.NodeName, sent.OwnerAccount });
             Assert.Equal(new[] { sent.StepID }, OpenStepIDs(cn, id));
+            Assert.Equal(new[] { BPMTask.PickBack(cn, id, null).StepID }, OpenStepIDs(cn, id));
 
             BPMProcStep restarted = BPMTask.PickBackRestart(bob, id, null);
             Assert.Equal(new[] { "Start", "bob" }, new[] { restarted.NodeName, restarted.OwnerAccount });
@@ -302,6 +310,10 @@ namespace BPM.Client.Tests
             BPMTask.Inform(cn, id, new BPMObjectNameCollection { "/Org/hank" }, "inform");
             BPMStepCollection steps = BPMTask.GetAllSteps(cn, id);
             Assert.Equal(new[] { "alice", "bob", "gina", "hank" }, Names(steps, s => s.OwnerAccount));
+            BPMConnection hank = StandIn.Connect("hank");
+            BPMProcStep.Approve(hank, steps[3].StepID, "seen");
+            hank.Close();
+            Assert.Equal(new[] { check, steps[2].StepID }, OpenStepIDs(cn, id));
             Assert.Throws<BPMException>(() => BPMTask.CancelInform(cn, steps[2].StepID));
             Assert.Throws<BPMException>(() => BPMTask.CancelInviteIndicate(cn, check));
             BPMTask.CancelInviteIndicate(cn, steps[2].StepID);
