@@ -60,10 +60,10 @@ namespace BPMServer
                 string name = Str(req);
                 OU sent = Item<OU>(req);
                 StoredOU ou = FindOUOrRefuse(name);
-                ou.OU.Code = sent.Code;
                 string was = ou.OU.FullName;
                 if (!string.IsNullOrEmpty(sent.Name) && sent.Name != ou.OU.Name)
                     RenameStoredOU(ou, sent.Name);
+                ou.OU.Code = sent.Code;
                 Log(req, F("{0} name={1} code={2}: stored code, now {3}", was, sent.Name, sent.Code, ou.OU.FullName));
                 return Reply(req, ou.OU);
             });
@@ -540,7 +540,7 @@ namespace BPMServer
                 m.Member.UserAccount = account;
                 if (member.UserDisplayName != null)
                     m.Member.UserDisplayName = member.UserDisplayName;
-                if (!string.IsNullOrEmpty(user.Account) || user.DisplayName != null)
+                if (!string.IsNullOrEmpty(user.Account) || user.DisplayName != null || !_users.ContainsKey(account))
                     StoreUser(account, user.DisplayName ?? m.Member.UserDisplayName);
                 // A list sent as null keeps what is stored.
                 if (fgOUs != null) { m.FGOUs.Clear(); m.FGOUs.AddRange(fgOUs); }

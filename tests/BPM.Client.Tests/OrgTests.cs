@@ -46,6 +46,8 @@ namespace BPM.Client.Tests
             Assert.Equal(code, OU.UpdateOU(cn, sales.FullName, new OU { Name = "Sales", Code = code }).Code);
             Assert.Equal(sales.FullName, OU.TryGetOUFromCode(cn, code).FullName);
             Assert.Null(OU.TryGetOUFromCode(cn, StandIn.Unique("C")));
+            Assert.Throws<BPMException>(() => OU.UpdateOU(cn, sales.FullName, new OU { Name = "HR", Code = "X" + code }));
+            Assert.Null(OU.TryGetOUFromCode(cn, "X" + code));
             OU market = OU.Rename(cn, sales.FullName, "Market");
             Assert.Equal(root.FullName + "/Market", market.FullName);
             Assert.Equal("", OU.FromFullName(cn, sales.FullName).Name);
@@ -174,6 +176,9 @@ namespace BPM.Client.Tests
             Assert.Null(upd.GetParentOU(cn, "2"));
             Assert.Null(none.GetParentOU(cn));
             Assert.Equal(dept.Name + "/" + wa, upd.GetFriendlyFullName(cn));
+            string wb = StandIn.Unique("w");
+            Member renamed = Member.UpdateMember(cn, dept.FullName, upd.FullName, new Member { UserAccount = wb }, null, null, null, null);
+            Assert.Equal(wb, renamed.GetUser(cn).Account);
             cn.Close();
         }
 
