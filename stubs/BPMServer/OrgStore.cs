@@ -275,7 +275,8 @@ namespace BPMServer
         }
 
         /// <summary>
-        /// The SID of the named account, OU (full name) or role (full name); null when there is none.
+        /// The SID of the named account (as its user is stored, whatever the case it is named in),
+        /// OU (full name) or role (full name); null when there is none.
         /// </summary>
         protected string OrgSIDFromName(SIDType sidType, string name)
         {
@@ -284,7 +285,8 @@ namespace BPMServer
             switch (sidType)
             {
                 case SIDType.Account:
-                    return AccountSIDPrefix + name;
+                    User user;
+                    return AccountSIDPrefix + (_users.TryGetValue(name, out user) ? user.Account : name);
                 case SIDType.OU:
                     StoredOU ou;
                     return _ous.TryGetValue(name, out ou) ? ou.OU.RSID : null;

@@ -122,8 +122,9 @@ namespace BPMServer
                     foreach (string role in RoleSIDsOfMember(member.Member.FullName))
                         pairs.Add(new SIDPair(SIDType.Role, role));
                 }
+            List<SIDPair> listed = new List<SIDPair>(pairs);
             foreach (StoredGroup group in _groups.Values.OrderBy(g => g.Name))
-                if (group.Members.Exists(p => p != null && pairs.Exists(t => t.SIDType == p.SIDType && NameCompare.EquName(t.SID, p.SID))))
+                if (group.Members.Exists(p => p != null && listed.Exists(t => t.SIDType == p.SIDType && NameCompare.EquName(t.SID, p.SID))))
                     pairs.Add(new SIDPair(SIDType.Group, group.SID));
             foreach (SIDPair pair in pairs)
                 if (!token.SIDs.Contains(pair.SID))
@@ -155,13 +156,15 @@ namespace BPMServer
         }
 
         /// <summary>
-        /// The entries of the ACL, copied with Inherited = true.
+        /// The inheritable entries of the ACL, copied with Inherited = true.
         /// </summary>
         private static List<URACE> InheritedCopies(ACL from)
         {
             List<URACE> copies = new List<URACE>();
             foreach (URACE ace in from.ACEs)
             {
+                if (!ace.Inheritable)
+                    continue;
                 URACE copy = Copy(ace);
                 copy.Inherited = true;
                 copies.Add(copy);
@@ -404,6 +407,9 @@ namespace BPMServer
                 {
                     StoredGroup group = _groups.Values.FirstOrDefault(g => NameCompare.EquName(g.SID, sid));
                     name = group == null ? null : group.Name;
+                    foreach (string builtIn in new[] { "Administrators", "Everyone", "EnterpriseManagerUsers", "OrganizationManagerUsers" })
+                        if (name == null && sid != null && NameCompare.EquName(GroupSID(builtIn), sid))
+                            name = builtIn;
                 }
                 else
                     name = OrgNameFromSID(sidType, sid);
@@ -508,6 +514,8 @@ namespace BPMServer
                 string table = Str(req);
                 string key = Str(req);
                 RDACL record = Item<RDACL>(req);
+                record.TableName = table;
+                record.Key = key;
                 _recordAcls[RecordKey(dataSource, table, key)] = record;
                 Log(req, string.Format("dataSource={0} table={1} key={2}: stored {3} entries", dataSource, table, key, record.ACEs.Count));
                 return Reply(req);

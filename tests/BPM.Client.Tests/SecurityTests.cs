@@ -75,6 +75,7 @@ namespace BPM.Client.Tests
             Assert.True(everyone.IsSystemGroup);
             Assert.Equal(rsid, everyone.SID);
             Assert.Equal(rsid, SecurityManager.GetSIDFromObjectName(cn, SIDType.Group, "Everyone"));
+            Assert.Equal("Everyone", SecurityManager.TryGetObjectNameFromSID(cn, SIDType.Group, rsid));
             cn.Close();
         }
 
@@ -107,6 +108,7 @@ namespace BPM.Client.Tests
             GroupManager.AddSecutiryGroup(cn, roleGroup, new SIDPairCollection { new SIDPair(SIDType.Role, ouAndRole[1]) });
 
             string groupSid = SecurityManager.GetSIDFromObjectName(cn, SIDType.Group, group);
+            GroupManager.AddSecutiryGroup(cn, "Z" + group, new SIDPairCollection { new SIDPair(SIDType.Group, groupSid) });
             Assert.Equal(group, SecurityManager.TryGetObjectNameFromSID(cn, SIDType.Group, groupSid));
             Assert.Equal(accountSid, SecurityManager.GetSIDFromObjectName(cn, SIDType.Account, account));
             Assert.Equal(account, SecurityManager.TryGetObjectNameFromSID(cn, SIDType.Account, accountSid));
@@ -123,11 +125,13 @@ namespace BPM.Client.Tests
             string process = StandIn.Unique("Leave");
             ACL acl = new ACL();
             acl.ACEs.Add(Ace(SIDType.Group, groupSid, "Read"));
+            acl.ACEs[0].Inheritable = true;
+            acl.ACEs.Add(Ace(SIDType.Account, "S_AC_boss", "Write"));
             SecurityManager.SaveACL(cn, SecurityResType.Process, process, acl);
             string rsid = StandInServer.ResourceRSID(SecurityResType.Process, process);
             ACL loaded = SecurityManager.GetACL(cn, rsid);
             Assert.Equal(rsid, loaded.RSID);
-            Assert.Equal(group, Assert.Single(loaded.ACEs).GetSIDDisplayName(cn));
+            Assert.Equal(group, loaded.ACEs[0].GetSIDDisplayName(cn));
             Assert.True(SecurityManager.CheckPermision(cn, rsid, BPMPermision.Read));
             Assert.False(SecurityManager.CheckPermision(cn, rsid, BPMPermision.Write));
             Assert.Empty(SecurityManager.GetACL(cn, StandIn.Unique("S_none")).ACEs);
@@ -171,6 +175,9 @@ namespace BPM.Client.Tests
             Assert.False(SecurityManager.CheckTaskAccessPermision(cn, task, BPMPermision.Write, "bob"));
             Assert.False(SecurityManager.CheckTaskAccessPermision(cn, task, BPMPermision.Read, account));
             Assert.True(SecurityManager.CheckTaskAccessPermision(cn, task, BPMPermision.Write, account));
+            taskAcl.ACEs.Add(Ace(SIDType.Account, accountSid, "Read"));
+            SecurityManager.SaveACL(cn, SecurityResType.Process, null, StandInServer.TaskRSID(task), taskAcl);
+            Assert.True(SecurityManager.CheckTaskAccessPermision(cn, task, BPMPermision.Read, account.ToUpperInvariant()));
             cn.Close();
         }
 
@@ -229,6 +236,9 @@ namespace BPM.Client.Tests
             four.ACEs.Add(new RDACE { SIDType = SIDType.Script, SID = "S_SC_night", Permision = "Read" });
             four.ACEs.Add(new RDACE { SIDType = SIDType.Role, SID = roleSid, Permision = "Delete" });
             RecordSecurityManager.SaveACL(cn, table, "4", four);
+            RecordSecurityManager.SaveACL(cn, table, "5", new RDACL());
+            RDACL five = RecordSecurityManager.LoadACL(cn, table, "5");
+            Assert.Equal(new[] { table, "5" }, new[] { five.TableName, five.Key });
             RDACL loaded = RecordSecurityManager.LoadACL(cn, table, "4");
             Assert.Equal(new[] { account, "S_SC_night", SecurityManager.TryGetObjectNameFromSID(cn, SIDType.Role, roleSid) },
                 loaded.ACEs.Select(a => a.GetSIDDisplayName(cn)));
