@@ -4,24 +4,28 @@ namespace BPM.Client
     /// A member of an OU: its full name (the OU's full name, "/" and the account), the user's
     /// account and display name.
     /// </summary>
+    [System.Runtime.Serialization.DataContract]
     public class _Member : BPMObject
     {
         private string _fullName;
         protected string _userAccount;
         private string _userDisplayName;
 
+        [System.Runtime.Serialization.DataMember]
         public string FullName
         {
             get { return _fullName; }
             set { _fullName = value; }
         }
 
+        [System.Runtime.Serialization.DataMember]
         public string UserAccount
         {
             get { return _userAccount; }
             set { _userAccount = value; }
         }
 
+        [System.Runtime.Serialization.DataMember]
         public string UserDisplayName
         {
             get { return _userDisplayName; }

@@ -4,6 +4,7 @@ namespace BPM.Client
     /// An organisation unit as the server sends it: its full name (the path from the root), its
     /// name, its code, its resource id and the namespace of its organisation.
     /// </summary>
+    [System.Runtime.Serialization.DataContract]
     public class _OU : BPMObject
     {
         private string _fullName;
@@ -12,30 +13,35 @@ namespace BPM.Client
         private string _rsid;
         private string _nameSpace;
 
+        [System.Runtime.Serialization.DataMember]
         public string FullName
         {
             get { return _fullName; }
             set { _fullName = value; }
         }
 
+        [System.Runtime.Serialization.DataMember]
         public string Name
         {
             get { return _name; }
             set { _name = value; }
         }
 
+        [System.Runtime.Serialization.DataMember]
         public string Code
         {
             get { return _code; }
             set { _code = value; }
         }
 
+        [System.Runtime.Serialization.DataMember]
         public string RSID
         {
             get { return _rsid; }
             set { _rsid = value; }
         }
 
+        [System.Runtime.Serialization.DataMember]
         public string NameSpace
         {
             get { return _nameSpace; }

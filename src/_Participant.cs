@@ -4,6 +4,7 @@ namespace BPM.Client
     /// Who receives a step: its type, how it is specified, its first parameter (a flow variable's
     /// value, such as an account), the text shown for it and its code.
     /// </summary>
+    [System.Runtime.Serialization.DataContract]
     public class _Participant : BPMObject
     {
         private BPM.ParticipantType _participantType = BPM.ParticipantType.Uknown;
@@ -12,24 +13,28 @@ namespace BPM.Client
         private string _displayString;
         protected CodeBlock _express;
 
+        [System.Runtime.Serialization.DataMember]
         public BPM.ParticipantType ParticipantType
         {
             get { return _participantType; }
             set { _participantType = value; }
         }
 
+        [System.Runtime.Serialization.DataMember]
         public BPM.ParticipantSpecifiedType SpecifiedType
         {
             get { return _specifiedType; }
             set { _specifiedType = value; }
         }
 
+        [System.Runtime.Serialization.DataMember]
         public string SParam1
         {
             get { return _sParam1; }
             set { _sParam1 = value; }
         }
 
+        [System.Runtime.Serialization.DataMember]
         public string DisplayString
         {
             get { return _displayString; }

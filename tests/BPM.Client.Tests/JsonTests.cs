@@ -48,6 +48,14 @@ namespace BPM.Client.Tests
             DBAdapterNode readExport = JsonConvert.DeserializeObject<DBAdapterNode>(json["Nodes"][1].ToString());
             Assert.Equal(json["Nodes"][1]["ExportDataSet"].ToString(), JToken.FromObject(readExport)["ExportDataSet"].ToString());
             Assert.Equal(new Version(1, 0), JsonConvert.DeserializeObject<Version>("\"1.0\"", new YZVersionConverter()));
+
+            // A participant keeps who it is.
+            readApprove.Participants.Add(new Participant { SParam1 = "S_manager", DisplayString = "Manager" });
+            Participant participant = JsonConvert.DeserializeObject<ActivityNode>(JsonConvert.SerializeObject(readApprove)).Participants.Single();
+            Assert.Equal(new[] { "S_manager", "Manager" }, new[] { participant.SParam1, participant.DisplayString });
+            Assert.Equal("Org/Sales", JsonConvert.DeserializeObject<OU>(JsonConvert.SerializeObject(new OU { FullName = "Org/Sales" })).FullName);
+            Assert.Equal("Org/ann", JsonConvert.DeserializeObject<Member>(JsonConvert.SerializeObject(new Member { FullName = "Org/ann" })).FullName);
+            Assert.Equal("Org/Leads", JsonConvert.DeserializeObject<Role>(JsonConvert.SerializeObject(new Role { FullName = "Org/Leads" })).FullName);
         }
 
         [Fact]
