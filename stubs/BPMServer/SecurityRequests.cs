@@ -408,7 +408,7 @@ namespace BPMServer
                     StoredGroup group = _groups.Values.FirstOrDefault(g => NameCompare.EquName(g.SID, sid));
                     name = group == null ? null : group.Name;
                     foreach (string builtIn in new[] { "Administrators", "Everyone", "EnterpriseManagerUsers", "OrganizationManagerUsers" })
-                        if (name == null && sid != null && NameCompare.EquName(GroupSID(builtIn), sid))
+                        if (name == null && NameCompare.EquName(GroupSID(builtIn), sid))
                             name = builtIn;
                 }
                 else
