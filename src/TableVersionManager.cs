@@ -4,7 +4,7 @@ namespace BPM.Client
 	{
 		#region // Client code generator
 
-		//  ћетод дл€ вызова пакета збора TableVersionIncrease
+		// Sends a TableVersionIncrease request for the table.
 		public static void IncreaseTableVersion(BPMConnection cn, string tableName,int increment)
 		{
 			Package requestPackage = new Package(PackageType.TableVersionIncrease, tableName, increment);

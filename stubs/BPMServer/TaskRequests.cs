@@ -1,7 +1,7 @@
 // Stand-in for the BPM server: tasks, their steps and comments, drafts and attachment folders. It
 // runs no engine: Post opens the steps that the start node's links lead to, Approve opens those
 // that the processed step's node's links lead to, and every other request records its comments
-// and changes the step or task it names in the plainest way its name says (DESIGN.md, "Tasks").
+// and changes the step or task it names in the plainest way its name says.
 // Only the owner of an open step of a task that isn't paused or stopped may process it. A request
 // naming a task or step that isn't stored is refused with a message.
 using System;
