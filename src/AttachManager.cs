@@ -32,7 +32,7 @@ namespace BPM.Client
                                        draftGuid,
                                        storePath);
             pkg.Send(cn);
-            pkg = (Package)Package.Receive(cn);
+            pkg = Package.Receive(cn);
             pkg.ReadSegment().Read(ref path);
             return path;
         }
@@ -54,7 +54,7 @@ namespace BPM.Client
                                        taskid,
                                        storePath);
             pkg.Send(cn);
-            pkg = (Package)Package.Receive(cn);
+            pkg = Package.Receive(cn);
             pkg.ReadSegment().Read(ref path);
             return path;
         }
@@ -73,7 +73,7 @@ namespace BPM.Client
                                        draftGuid,
                                        storePath);
             pkg.Send(cn);
-            pkg = (Package)Package.Receive(cn);
+            pkg = Package.Receive(cn);
             // A fresh collection is filled from the reply, so each call returns its own list and
             // an empty reply gives an empty collection rather than null.
             cll = new BPMObjectNameCollection();
@@ -95,7 +95,7 @@ namespace BPM.Client
                                        taskid,
                                        storePath);
             pkg.Send(cn);
-            pkg = (Package)Package.Receive(cn);
+            pkg = Package.Receive(cn);
             cll = new BPMObjectNameCollection();
             pkg.Read(cll);
             return cll;

@@ -61,8 +61,8 @@ namespace BPM.Client
             pkg.EndSegment();
 
             // RemoteServers must come before CallDataMap, in the same order Read uses.
-            pkg.Write( ( IPackableCollection )this.RemoteServers );
-            pkg.Write( ( IPackableItem )this.CallDataMap );
+            pkg.Write( this.RemoteServers );
+            pkg.Write( this.CallDataMap );
         }
         public override void Read( Package pkg )
         {
@@ -71,8 +71,8 @@ namespace BPM.Client
             // Only the position of this segment matters; none of its contents are read.
             Segment seg = pkg.ReadSegment();
 
-            pkg.Read( ( IPackableCollection )this.RemoteServers );
-            pkg.Read( ( IPackableItem )this.CallDataMap );
+            pkg.Read( this.RemoteServers );
+            pkg.Read( this.CallDataMap );
         }
 
         #endregion

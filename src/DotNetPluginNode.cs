@@ -69,7 +69,7 @@ namespace BPM.Client
         {
             base.Read(pkg);
             // Order must match Write: DLL name, type name, method name, method definition.
-            Segment seg = (Segment)(pkg.ReadSegment());
+            Segment seg = pkg.ReadSegment();
 
             seg.Read(ref _dllName);
             seg.Read(ref _typeName);

@@ -25,7 +25,7 @@ namespace BPM.Client
         {
             get
             {
-                return this.GetType().Name.ToString();
+                return this.GetType().Name;
             }
         }
 

@@ -259,7 +259,7 @@ namespace BPM.Client
         {
             base.Write( pkg );
 
-            pkg.BeginSegment( ( UInt16 )1 );
+            pkg.BeginSegment( 1 );
             pkg.Write( _form );
             #region 前版本兼容(V3.x)
             // The V3.x attachment fields are written as fixed constants, not taken from
@@ -299,11 +299,11 @@ namespace BPM.Client
 
             // This order must match Read when all the flags above are true. The getters create
             // empty items, so nothing packed here is null.
-            pkg.Write( ( IPackableItem )this.ControlDataSet );
-            pkg.Write( ( IPackableItem )this.InitCreateRecordSet );
-            pkg.Write( ( IPackableCollection )this.MessageItems );
-            pkg.Write( ( IPackableItem )this.AttachControl );
-            pkg.Write( ( IPackableCollection )this.SystemLinks );
+            pkg.Write( this.ControlDataSet );
+            pkg.Write( this.InitCreateRecordSet );
+            pkg.Write( this.MessageItems );
+            pkg.Write( this.AttachControl );
+            pkg.Write( this.SystemLinks );
             pkg.Write( ( IPackableItem )this.RecedeBackExtGroups );
         }
         public override void Read( Package pkg )
@@ -341,12 +341,12 @@ namespace BPM.Client
             #endregion
 
             // Both data sets are read unconditionally, in the same order Write emits them.
-            pkg.Read( ( IPackableItem )ControlDataSet );
-            pkg.Read( ( IPackableItem )InitCreateRecordSet );
+            pkg.Read( ControlDataSet );
+            pkg.Read( InitCreateRecordSet );
             if( messageItemsRaw )
-                pkg.Read( ( IPackableCollection )MessageItems );
+                pkg.Read( MessageItems );
             if( hasAttach )
-                pkg.Read( ( IPackableItem )this.AttachControl );
+                pkg.Read( this.AttachControl );
 
             #region 前版本兼容(V3.x)
             if( dataRaw )
@@ -354,17 +354,17 @@ namespace BPM.Client
                 // The links are cleared first, so the links read from the stream replace the
                 // existing ones rather than adding to them.
                 SystemLinks.Clear();
-                pkg.Read( ( IPackableCollection )SystemLinks );
+                pkg.Read( SystemLinks );
                 // Only packages flagged DownloadData carry these extra collections after
                 // SystemLinks. They are read into locals and discarded.
                 if( pkg.Flag == PackageFlag.DownloadData )
                 {
                     BPMObjectNameCollection tokenReceivers = new BPMObjectNameCollection();
-                    pkg.Read( ( IPackableItem )tokenReceivers );
+                    pkg.Read( tokenReceivers );
                     if( recedeBackExpression )
                     {
                         BPMObjectNameCollection foo = new BPMObjectNameCollection();
-                        pkg.Read( ( IPackableItem )foo );
+                        pkg.Read( foo );
                     }
                 }
             }
@@ -380,7 +380,7 @@ namespace BPM.Client
 
             // This is read last, matching its position at the end of Write.
             if( recedeBackExtGroups )
-                pkg.Read( ( IPackableItem )this.RecedeBackExtGroups );
+                pkg.Read( this.RecedeBackExtGroups );
         }
     }
 
@@ -519,8 +519,8 @@ namespace BPM.Client
             // Read takes this as messageItemsRaw, so MessageItems always follows Recipients.
             pkg.Write( true );        //表示兼容
             pkg.EndSegment();
-            pkg.Write( ( IPackableCollection )this.Recipients );
-            pkg.Write( ( IPackableCollection )this.MessageItems );
+            pkg.Write( this.Recipients );
+            pkg.Write( this.MessageItems );
         }
         public override void Read( Package pkg )
         {
@@ -532,10 +532,10 @@ namespace BPM.Client
             seg.Read( ref this._title );
             seg.Read( ref this._message );
             seg.Read( ref messageItemsRaw );
-            pkg.Read( ( IPackableCollection )this.Recipients );
+            pkg.Read( this.Recipients );
             if( messageItemsRaw )
             {
-                pkg.Read( ( IPackableCollection )this.MessageItems );
+                pkg.Read( this.MessageItems );
                 // Every message item read from the stream ends up with Inheri set to false,
                 // whatever it was packed with.
                 foreach( Client.Notify.MessageItem item in this.MessageItems )

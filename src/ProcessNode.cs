@@ -296,8 +296,8 @@ namespace BPM.Client
             pkg.EndSegment();
             // The Rules and Events getters create empty collections on demand, so null is never
             // packed here.
-            pkg.Write( ( IPackableItem )Rules );
-            pkg.Write( ( IPackableItem )Events );
+            pkg.Write( Rules );
+            pkg.Write( Events );
         }
         public override void Read( Package pkg )
         {
@@ -322,9 +322,9 @@ namespace BPM.Client
             #endregion
 
             if( flag )
-                pkg.Read( ( IPackableItem )this.Rules );
+                pkg.Read( this.Rules );
             if( hasEvents )
-                pkg.Read( ( IPackableItem )this.Events );
+                pkg.Read( this.Events );
         }
     }
 }

@@ -54,7 +54,7 @@ namespace BPM.Client
         public void Load(BPMConnection cn)
         {
             new Package(PackageType.GetUserInfoSelfMantSetting).Send(cn);
-            ((Package)Package.Receive(cn)).Read(this);
+            Package.Receive(cn).Read(this);
         }
 
 

@@ -45,7 +45,7 @@ namespace BPM.Client.Security
             pkg.BeginSegment();
             pkg.Write(_rsid);
             pkg.EndSegment();
-            pkg.Write((IPackableCollection)ACEs);
+            pkg.Write(ACEs);
         }
 
         public override void Read(Package pkg)
@@ -53,7 +53,7 @@ namespace BPM.Client.Security
             Segment sg = pkg.ReadSegment();
             sg.Read(ref _rsid);
             // Reads into the collection returned by ACEs, which is created empty if none was set.
-            pkg.Read((IPackableCollection)ACEs);
+            pkg.Read(ACEs);
         }
         #endregion
 
