@@ -92,7 +92,7 @@ namespace BPM.Client
 		{
 			Package requestPackage = new Package(PackageType.AccountSelfServicesSettingPut, this);
 			requestPackage.Send(cn);
-			Package answer = Package.Receive(cn);
+			Package.Receive(cn);
 		}
 
 		#endregion

@@ -147,8 +147,7 @@ namespace BPM.Client
             pkg.Write(_jumpIfProcessed);
             // Always true on write, so TimeoutRule is always written. The flag lets Read skip
             // TimeoutRule in packages written without it.
-            bool isTimeRule = true;
-            pkg.Write(isTimeRule);
+            pkg.Write(true);
             pkg.Write(_jumpIfSameOwnerWithInitiator);
             pkg.Write(_jumpIfSameOwnerWithPrevStep);
             pkg.EndSegment();

@@ -228,8 +228,6 @@ namespace BPM.Client
 
         public static void GetStepPermision(BPMConnection cn, int stepid, out NodePermision nodePermision, out StepProcessPermision stepProcessPermision)
         {
-            LinkCollection links = new LinkCollection();
-            SystemLinkCollection systemLinks = new SystemLinkCollection();
             // Both out values come from the one ProcessInfo returned for stepid. No request is
             // sent from this method itself.
             ProcessInfo processInfo = BPMProcess.GetProcessInfo(cn, stepid);
@@ -443,7 +441,7 @@ namespace BPM.Client
 
             // The reply carries nothing used here but is still received, keeping each request
             // paired with its reply on cn.
-            Package pkgRet = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         /// <summary>

@@ -191,13 +191,12 @@ namespace BPM.Client
 
             bool can = false;
             // The reply holds the bool first and the message second, and the reads must follow
-            // that order. message2 starts empty so the ref read has an assigned value.
-            string message2 = string.Empty;
+            // that order. message starts empty so the ref read has an assigned value.
+            message = string.Empty;
             Package pkgRet = Package.Receive(cn);
             Segment segment = pkgRet.ReadSegment();
             segment.Read(ref can);
-            segment.Read(ref message2);
-            message = message2;
+            segment.Read(ref message);
 
             return can;
         }
@@ -353,7 +352,7 @@ namespace BPM.Client
             Package pkg = new Package(PackageType.Reject, taskid, comments);
             pkg.Send(cn);
             // The reply is received and dropped, keeping the request paired with its reply on cn.
-            Package pkgRet = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         /// <summary>
@@ -408,7 +407,7 @@ namespace BPM.Client
             Package pkg = new Package(PackageType.Abort, taskid, comments);
             pkg.Send(cn);
             // The reply is received even though nothing from it is used.
-            Package pkgRet = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         /// <summary>
@@ -433,7 +432,7 @@ namespace BPM.Client
             Package pkg = new Package(PackageType.DeleteTask, taskid, comments);
             pkg.Send(cn);
             // The reply is received even though nothing from it is used.
-            Package pkgRet = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         /// <summary>
@@ -530,7 +529,7 @@ namespace BPM.Client
         {
             Package pkg = new Package(PackageType.ContinueTask, taskid, comments);
             pkg.Send(cn);
-            Package pkgRet = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         /// <summary>
@@ -566,7 +565,7 @@ namespace BPM.Client
             Package pkg = new Package(PackageType.PublicTaskExt, taskid, sidType, sid);
             pkg.Send(cn);
 
-            Package pkgRet = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         /// <summary>
@@ -599,7 +598,7 @@ namespace BPM.Client
             // Only the id is sent; the reply is received and discarded.
             Package pkg = new Package(PackageType.CancelIndicateTask, stepid);
             pkg.Send(cn);
-            Package pkgRet = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         /// <summary>
@@ -630,7 +629,7 @@ namespace BPM.Client
         {
             Package pkg = new Package(PackageType.CancelInformTask, stepid);
             pkg.Send(cn);
-            Package pkgRet = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         /// <summary>
@@ -647,7 +646,7 @@ namespace BPM.Client
             // returns steps.
             Package pkg = new Package(PackageType.HandOverRequest, taskid, fromUid, toMemberFullName, comments);
             pkg.Send(cn);
-            Package pkgRet = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         public static BPMStepCollection HandOverTask(BPMConnection cn, int taskid, string fromUid, string toMemberFullName, string comments)
@@ -667,7 +666,7 @@ namespace BPM.Client
             Package pkg = new Package(PackageType.Pause, taskids);
             pkg.Send(cn);
 
-            Package pkgRet = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         public static void Stop(BPMConnection cn, int[] taskids)
@@ -676,7 +675,7 @@ namespace BPM.Client
             Package pkg = new Package(PackageType.Stop, taskids);
             pkg.Send(cn);
 
-            Package pkgRet = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         public static void Restart(BPMConnection cn, int[] taskids)
@@ -685,7 +684,7 @@ namespace BPM.Client
             Package pkg = new Package(PackageType.Restart, taskids);
             pkg.Send(cn);
 
-            Package pkgRet = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         public static void ResetPermision(BPMConnection cn, int taskid)
@@ -693,7 +692,7 @@ namespace BPM.Client
             Package pkg = new Package(PackageType.ResetPermission, taskid);
             pkg.Send(cn);
 
-            Package pkgRet = Package.Receive(cn);
+            Package.Receive(cn);
         }
         #endregion
     }

@@ -69,7 +69,7 @@ namespace BPM.Client
             base.Read( pkg );
 
             // Only the position of this segment matters; none of its contents are read.
-            Segment seg = pkg.ReadSegment();
+            pkg.ReadSegment();
 
             pkg.Read( this.RemoteServers );
             pkg.Read( this.CallDataMap );

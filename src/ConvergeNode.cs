@@ -19,7 +19,7 @@ namespace BPM.Client
         public override void Read(Package pkg)
         {
             base.Read(pkg);
-            Segment s = pkg.ReadSegment();
+            pkg.ReadSegment();
         }
     }
 }

@@ -21,7 +21,7 @@ namespace BPM.Client
 
             // The segment carries nothing, but it must be consumed to keep the stream aligned with
             // Write.
-            Segment s = pkg.ReadSegment();
+            pkg.ReadSegment();
         }
     }
 }

@@ -193,7 +193,7 @@ namespace BPM.Client
             pkgOut.Send(cn);
             // The reply carries no data used here, but it is received so the next request lines up
             // with its own reply.
-            Package pkgIn = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         /// <summary>

@@ -192,7 +192,7 @@ namespace BPM.Client
             Package pkg = new Package( PackageType.DeleteOU, oufullname );
             pkg.Send( cn );
             // Receive is still called, so the reply does not stay on cn for the next request.
-            Package obj = Package.Receive( cn );
+            Package.Receive( cn );
         }
         /// <summary>
         /// 修改组织结构的名称
@@ -347,7 +347,7 @@ namespace BPM.Client
             Package pkg = new Package( PackageType.DeleteOURoleAndMembers, ouFullName, roles, members );
             pkg.Send( cn );
             // Receive is still called, so the reply does not stay on cn for the next request.
-            Package obj = Package.Receive( cn );
+            Package.Receive( cn );
         }
         /// <summary>
         /// 上移此OU上指定的成员或角色。
@@ -394,7 +394,7 @@ namespace BPM.Client
             Package pkg = new Package( PackageType.MoveOURoleAndMembers, srcOUFullName, tagOUFullName, roles, members );
             pkg.Send( cn );
             // Receive is still called, so the reply does not stay on cn for the next request.
-            Package obj = Package.Receive( cn );
+            Package.Receive( cn );
 
         }
         /// <summary>
@@ -410,7 +410,7 @@ namespace BPM.Client
             Package pkg = new Package( PackageType.CopyOURoleAndMembers, srcOUFullName, tagOUFullName, roles, members );
             pkg.Send( cn );
             // Receive is still called, so the reply does not stay on cn for the next request.
-            Package obj = Package.Receive( cn );
+            Package.Receive( cn );
         }
         /// <summary>
         /// 将指定的OU移动到指定的OU中
@@ -423,7 +423,7 @@ namespace BPM.Client
             Package pkg = new Package( PackageType.MoveOU, srcOUFullName, tagOUFullName );
             pkg.Send( cn );
             // Receive is still called, so the reply does not stay on cn for the next request.
-            Package obj = Package.Receive( cn );
+            Package.Receive( cn );
         }
         /// <summary>
         /// 将指定的OU复制到指定的OU中
@@ -436,7 +436,7 @@ namespace BPM.Client
             Package pkg = new Package( PackageType.CopyOU, srcOUFullName, tagOUFullName );
             pkg.Send( cn );
             // Receive is still called, so the reply does not stay on cn for the next request.
-            Package obj = Package.Receive( cn );
+            Package.Receive( cn );
         }
 
         /// <summary>

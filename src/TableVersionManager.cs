@@ -10,7 +10,7 @@ namespace BPM.Client
 			Package requestPackage = new Package(PackageType.TableVersionIncrease, tableName, increment);
 			requestPackage.Send(cn);
 			// Waits for the server's answer before returning; its contents are not read.
-			Package answer = Package.Receive(cn);
+			Package.Receive(cn);
 		}
 		#endregion
 	}

@@ -18,7 +18,7 @@ namespace BPM.Client
         {
             Package pkg = new Package(PackageType.Wf_DraftTaskDel, draftGuid);
             pkg.Send(cn);
-            Package pkgRet = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace BPM.Client
             // The GUID is sent before the new name.
             Package pkg = new Package(PackageType.Wf_DraftTaskUpdataName, draftGuid, name);
             pkg.Send(cn);
-            Package pkgRet = Package.Receive(cn);
+            Package.Receive(cn);
         }
     }
 }

@@ -86,7 +86,7 @@ namespace BPM.Client
     {
       // The segment carries no fields here; it is read only to move past it before the data sets.
       base.Read(pkg);
-      Segment seg = pkg.ReadSegment();
+      pkg.ReadSegment();
       pkg.Read(this.Frequency);
       pkg.Read(ControlDataSet);
       pkg.Read(InitCreateRecordSet);

@@ -49,21 +49,21 @@ namespace BPM.Client.Security
         {
             Package pkg = new Package(PackageType.AddSecurityGroup, groupName, sids);
             pkg.Send(cn);
-            Package pkgRsp = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         public static void UpdateSecutiryGroup(BPMConnection cn, string groupName, SIDPairCollection sids)
         {
             Package pkg = new Package(PackageType.UpdateSecurityGroup, groupName, sids);
             pkg.Send(cn);
-            Package pkgRsp = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         public static void DeleteSecurityGroup(BPMConnection cn, string groupName)
         {
             Package pkg = new Package(PackageType.DeleteSecurityGroup, groupName);
             pkg.Send(cn);
-            Package pkgRsp = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace BPM.Client.Security
             Package pkg = new Package(PackageType.GenRecordACL, datasourceName
                 , rsid, tableName, key, recordOwnerAccounts);
             pkg.Send(cn);
-            Package pkgRsp = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         public static bool CheckPermision(BPMConnection cn, string tableName, string key, string permName)
@@ -88,7 +88,7 @@ namespace BPM.Client.Security
             Package pkg = new Package(PackageType.PublicForRD, datasourceName, tableName, key,
                 leadershipToken, comments, sids, permNames);
             pkg.Send(cn);
-            Package pkgRsp = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         public static void Public(BPMConnection cn,
@@ -106,7 +106,7 @@ namespace BPM.Client.Security
             Package pkg = new Package(PackageType.PublicOwnerForRD, datasourceName
                 , rsid, tableName, key, recordOwnerAccounts);
             pkg.Send(cn);
-            Package pkgRsp = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         public static void SaveACL(BPMConnection cn, string tableName, string key, RDACL acl)
@@ -121,7 +121,7 @@ namespace BPM.Client.Security
         {
             Package pkg = new Package(PackageType.SaveRecordACL, datasourceName, tableName, key, acl);
             pkg.Send(cn);
-            Package pkgRsp = Package.Receive(cn);
+            Package.Receive(cn);
         }
     }
 }

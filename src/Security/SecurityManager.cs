@@ -43,7 +43,7 @@ namespace BPM.Client.Security
             pkg.Send(cn);
             // The response is read and discarded so the connection is left at the next package
             // boundary.
-            Package pkgRsp = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace BPM.Client.Security
         {
             Package pkg = new Package(PackageType.SaveACL, resType, resName, rsid, acl);
             pkg.Send(cn);
-            Package pkgRsp = Package.Receive(cn);
+            Package.Receive(cn);
         }
 
         /// <summary>

@@ -60,8 +60,7 @@ namespace BPM.Client.Security
             SIDPairCollection sidPairs = new SIDPairCollection();
             pkgResp.Read(sidPairs);
 
-            SecurityToken o = new SecurityToken(sids, sidPairs);
-            return o;
+            return new SecurityToken(sids, sidPairs);
         }
         
         /// <summary>
