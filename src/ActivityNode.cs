@@ -162,14 +162,14 @@ namespace BPM.Client
         public override void Read(Package pkg)
         {
             base.Read(pkg);
-            bool isTimeRule = false;
+            bool hasTimeoutRule = false;
             Segment s = pkg.ReadSegment();
             // Before version 2 the field was a bool: true maps to Run and false maps to Exception.
             if (s.Version < 2)
             {
-                bool noParticipantsAction = false;
-                s.Read(ref noParticipantsAction);
-                if(noParticipantsAction)
+                bool runWhenNoParticipants = false;
+                s.Read(ref runWhenNoParticipants);
+                if(runWhenNoParticipants)
                     _noParticipantsAction = NoParticipantsAction.Run;
                 else
                     _noParticipantsAction = NoParticipantsAction.Exception;
@@ -182,7 +182,7 @@ namespace BPM.Client
             // The remaining fields are read in the same order as Write: processed, time-rule flag,
             // initiator, previous step.
             s.Read(ref _jumpIfProcessed);
-            s.Read(ref isTimeRule);
+            s.Read(ref hasTimeoutRule);
             s.Read(ref _jumpIfSameOwnerWithInitiator);
             s.Read(ref _jumpIfSameOwnerWithPrevStep);
 
@@ -191,7 +191,7 @@ namespace BPM.Client
 
             // When the flag is false, TimeoutRule keeps its current value, which is a default
             // instance if none was set.
-            if (isTimeRule == true)
+            if (hasTimeoutRule == true)
                 pkg.Read(TimeoutRule);
         }
     }

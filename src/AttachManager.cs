@@ -68,7 +68,7 @@ namespace BPM.Client
         /// <returns>文件清单</returns>
         public static BPMObjectNameCollection GetAttachments(BPMConnection cn, Guid draftGuid, string storePath)
         {
-            BPMObjectNameCollection cll;
+            BPMObjectNameCollection attachments;
             Package pkg = new Package(PackageType.GetAttachmentsList,
                                        draftGuid,
                                        storePath);
@@ -76,9 +76,9 @@ namespace BPM.Client
             pkg = Package.Receive(cn);
             // A fresh collection is filled from the reply, so each call returns its own list and
             // an empty reply gives an empty collection rather than null.
-            cll = new BPMObjectNameCollection();
-            pkg.Read(cll);
-            return cll;
+            attachments = new BPMObjectNameCollection();
+            pkg.Read(attachments);
+            return attachments;
         }
 
         /// <summary>
@@ -90,15 +90,15 @@ namespace BPM.Client
         /// <returns>文件清单</returns>
         public static BPMObjectNameCollection GetAttachments(BPMConnection cn, int taskid, string storePath)
         {
-            BPMObjectNameCollection cll;
+            BPMObjectNameCollection attachments;
             Package pkg = new Package(PackageType.GetAttachmentsListTaskId,
                                        taskid,
                                        storePath);
             pkg.Send(cn);
             pkg = Package.Receive(cn);
-            cll = new BPMObjectNameCollection();
-            pkg.Read(cll);
-            return cll;
+            attachments = new BPMObjectNameCollection();
+            pkg.Read(attachments);
+            return attachments;
         }
         #endregion
     }

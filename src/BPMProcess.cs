@@ -506,10 +506,10 @@ namespace BPM.Client
             pkg.Send(cn);
             Package outPkg = Package.Receive(cn);
             // If the reply segment holds no string, the empty default is returned.
-            string vr = string.Empty;
+            string form = string.Empty;
             Segment seg = outPkg.ReadSegment();
-            seg.Read(ref vr);
-            return vr;
+            seg.Read(ref form);
+            return form;
         }
 
         //根据task获取表单模板
@@ -518,10 +518,10 @@ namespace BPM.Client
             Package pkg = new Package(PackageType.Runtime_GetTaskReadFormMobile, taskid);
             pkg.Send(cn);
             Package outPkg = Package.Receive(cn);
-            string vr = string.Empty;
+            string form = string.Empty;
             Segment seg = outPkg.ReadSegment();
-            seg.Read(ref vr);
-            return vr;
+            seg.Read(ref form);
+            return form;
         }
 
         public static FlowDataSet GetFormData(BPMConnection cn, int stepid)
@@ -566,10 +566,10 @@ namespace BPM.Client
             Package pkg = new Package(PackageType.Runtime_GetStartNodeName, processName, version);
             pkg.Send(cn);
             Package outPkg = Package.Receive(cn);
-            string vr = string.Empty;
+            string startNodeName = string.Empty;
             Segment seg = outPkg.ReadSegment();
-            seg.Read(ref vr);
-            return vr;
+            seg.Read(ref startNodeName);
+            return startNodeName;
         }
 
         /// <summary>
@@ -636,9 +636,9 @@ namespace BPM.Client
             Package pkg = new Package(PackageType.Runtime_GetForecastSteps, processName, version, owner, xmlData);
             pkg.Send(cn);
             Package outPkg = Package.Receive(cn);
-            BPMStepCollection vr = new BPMStepCollection();
-            outPkg.Read(vr);
-            return vr;
+            BPMStepCollection steps = new BPMStepCollection();
+            outPkg.Read(steps);
+            return steps;
         }
 
         public static PostResult Post(BPMConnection cn, Stream xmlDataStream)
@@ -646,9 +646,9 @@ namespace BPM.Client
             Package pkg = new Package(PackageType.Runtime_Post, xmlDataStream);
             pkg.Send(cn);
             Package outPkg = Package.Receive(cn);
-            PostResult vr = new PostResult();
-            outPkg.Read(vr);
-            return vr;
+            PostResult result = new PostResult();
+            outPkg.Read(result);
+            return result;
         }
         public static PostResult Post(BPMConnection cn, string xml)
         {

@@ -283,15 +283,15 @@ namespace BPM.Client
             pkg.Write( _bizType );
             // Read takes this as hasAttach, so AttachControl is always written below.
             pkg.Write( true );//表示兼容
-            // Read takes this as dataRaw, so SystemLinks is read from the stream instead of being
+            // Read takes this as hasSystemLinks, so SystemLinks is read from the stream instead of being
             // rebuilt from the permission.
             pkg.Write( true );//表示兼容
             pkg.Write( _recedeBackGroup );
             pkg.Write( _pickbackUnProcessedStepOnly );
-            // Read takes this as recedeBackExtGroups, so RecedeBackExtGroups is always written
+            // Read takes this as hasRecedeBackExtGroups, so RecedeBackExtGroups is always written
             // last.
             pkg.Write( true );//表示兼容
-            // Read takes this as recedeBackExpression, which matters only for packages flagged
+            // Read takes this as hasRecedeBackExpressions, which matters only for packages flagged
             // DownloadData.
             pkg.Write( true );//表示兼容
             pkg.Write( _mobileForm );
@@ -310,7 +310,7 @@ namespace BPM.Client
         {
             base.Read( pkg );
 
-            bool dataRaw = false, messageItemsRaw = false, recedeBackExpression = false, hasAttach = false, recedeBackExtGroups = false;
+            bool hasSystemLinks = false, messageItemsRaw = false, hasRecedeBackExpressions = false, hasAttach = false, hasRecedeBackExtGroups = false;
             #region 读取版本1
             Segment seg = pkg.ReadSegment();
             seg.Read( ref _form );
@@ -332,11 +332,11 @@ namespace BPM.Client
             seg.Read( ref _bizTypeInheri );
             seg.Read( ref _bizType );
             seg.Read( ref hasAttach );
-            seg.Read( ref dataRaw );
+            seg.Read( ref hasSystemLinks );
             seg.Read( ref _recedeBackGroup );
             seg.Read( ref _pickbackUnProcessedStepOnly );
-            seg.Read( ref recedeBackExtGroups );
-            seg.Read( ref recedeBackExpression );
+            seg.Read( ref hasRecedeBackExtGroups );
+            seg.Read( ref hasRecedeBackExpressions );
             seg.Read( ref _mobileForm );
             #endregion
 
@@ -349,7 +349,7 @@ namespace BPM.Client
                 pkg.Read( this.AttachControl );
 
             #region 前版本兼容(V3.x)
-            if( dataRaw )
+            if( hasSystemLinks )
             {
                 // The links are cleared first, so the links read from the stream replace the
                 // existing ones rather than adding to them.
@@ -361,10 +361,10 @@ namespace BPM.Client
                 {
                     BPMObjectNameCollection tokenReceivers = new BPMObjectNameCollection();
                     pkg.Read( tokenReceivers );
-                    if( recedeBackExpression )
+                    if( hasRecedeBackExpressions )
                     {
-                        BPMObjectNameCollection foo = new BPMObjectNameCollection();
-                        pkg.Read( foo );
+                        BPMObjectNameCollection recedeBackExpressions = new BPMObjectNameCollection();
+                        pkg.Read( recedeBackExpressions );
                     }
                 }
             }
@@ -379,7 +379,7 @@ namespace BPM.Client
             #endregion
 
             // This is read last, matching its position at the end of Write.
-            if( recedeBackExtGroups )
+            if( hasRecedeBackExtGroups )
                 pkg.Read( this.RecedeBackExtGroups );
         }
     }

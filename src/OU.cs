@@ -57,8 +57,8 @@ namespace BPM.Client
             pkg.Send( cn );
 
             OU ou = new OU();
-            Package obj = Package.Receive( cn );
-            obj.Read( ou );
+            Package rePkg = Package.Receive( cn );
+            rePkg.Read( ou );
             // An empty or null Name in the reply is the not-found signal.
             if( string.IsNullOrEmpty( ou.Name ) )
                 ou = null;
@@ -71,8 +71,8 @@ namespace BPM.Client
             pkg.Send( cn );
 
             string sRet = null;
-            Package obj = Package.Receive( cn );
-            Segment seg = obj.ReadSegment();
+            Package rePkg = Package.Receive( cn );
+            Segment seg = rePkg.ReadSegment();
             seg.Read( ref sRet );
             return sRet;
         }
@@ -87,8 +87,8 @@ namespace BPM.Client
             // The reply is read into this instance, so an existing object is refilled in place.
             Package pkg = new Package( PackageType.OpenOU, ouFullName );
             pkg.Send( cn );
-            Package obj = Package.Receive( cn );
-            obj.Read( this );
+            Package rePkg = Package.Receive( cn );
+            rePkg.Read( this );
 
         }
         /// <summary>
@@ -114,9 +114,9 @@ namespace BPM.Client
         {
             Package pkg = new Package( PackageType.GetChildren, oufullname );
             pkg.Send( cn );
-            Package obj = Package.Receive( cn );
+            Package rePkg = Package.Receive( cn );
             OUCollection coll = new OUCollection();
-            obj.Read( coll );
+            rePkg.Read( coll );
             return coll;
         }
         /// <summary>
@@ -142,10 +142,10 @@ namespace BPM.Client
         {
             Package pkg = new Package( PackageType.AddOUChild, parentOuFullName, ou );
             pkg.Send( cn );
-            Package obj = Package.Receive( cn );
+            Package rePkg = Package.Receive( cn );
             // A fresh OU is filled from the reply; the ou argument is not updated.
             OU tmpOu = new OU();
-            obj.Read( tmpOu );
+            rePkg.Read( tmpOu );
             return tmpOu;
         }
         /// <summary>
@@ -159,10 +159,10 @@ namespace BPM.Client
         {
             Package pkg = new Package( PackageType.UpdateOU, ouFullName, ou );
             pkg.Send( cn );
-            Package obj = Package.Receive( cn );
+            Package rePkg = Package.Receive( cn );
             // A fresh OU is filled from the reply; the ou argument is not updated.
             OU tmpOu = new OU();
-            obj.Read( tmpOu );
+            rePkg.Read( tmpOu );
             return tmpOu;
         }
         /// <summary>
@@ -205,11 +205,11 @@ namespace BPM.Client
         {
             Package pkg = new Package( PackageType.RenameOU, oufullname, newName );
             pkg.Send( cn );
-            Package obj = Package.Receive( cn );
+            Package rePkg = Package.Receive( cn );
             OU tmpOu = new OU();
             // A fresh OU is filled from the reply; the instance at oufullname is not changed on
             // the client.
-            obj.Read( tmpOu );
+            rePkg.Read( tmpOu );
             return tmpOu;
         }
         /// <summary>
@@ -222,9 +222,9 @@ namespace BPM.Client
         {
             Package pkg = new Package( PackageType.GetMembers, oufullname );
             pkg.Send( cn );
-            Package obj = Package.Receive( cn );
+            Package rePkg = Package.Receive( cn );
             MemberCollection coll = new MemberCollection();
-            obj.Read( coll );
+            rePkg.Read( coll );
             return coll;
         }
         /// <summary>
@@ -237,9 +237,9 @@ namespace BPM.Client
         {
             Package pkg = new Package( PackageType.GetRoles, oufullname );
             pkg.Send( cn );
-            Package obj = Package.Receive( cn );
+            Package rePkg = Package.Receive( cn );
             RoleCollection coll = new RoleCollection();
-            obj.Read( coll );
+            rePkg.Read( coll );
             return coll;
         }
 
@@ -247,19 +247,19 @@ namespace BPM.Client
         {
             Package pkg = new Package( PackageType.GetParentOU, oufullname, ouLevel);
             pkg.Send( cn );
-            Package obj = Package.Receive( cn );
+            Package rePkg = Package.Receive( cn );
 
             // The reply starts with a presence flag, and OU data follows only when it is true. A
             // null result means there is no parent at that level.
             bool hasVal = false;
-            Segment seg = obj.ReadSegment();
+            Segment seg = rePkg.ReadSegment();
             seg.Read(ref hasVal);
 
             OU ou = null;
             if (hasVal)
             {
                 ou = new OU();
-                obj.Read(ou);
+                rePkg.Read(ou);
             }
             return ou;
 
@@ -295,10 +295,10 @@ namespace BPM.Client
             Package pkg = new Package( PackageType.AddMember, oufullname, importUserAccount, member, user, fgOUs, fgYWs, supervisors );
             pkg.Send( cn );
 
-            Package obj = Package.Receive( cn );
+            Package rePkg = Package.Receive( cn );
             // The reply is read into the caller's member, so the same instance is changed and
             // returned.
-            obj.Read( member );
+            rePkg.Read( member );
 
             return member;
         }
@@ -310,9 +310,9 @@ namespace BPM.Client
         public static Member AddMember(BPMConnection cn, string oufullname, string importUserAccount) {
             Package pkg = new Package( PackageType.AddMemberBySearch, oufullname, importUserAccount);
             pkg.Send( cn );
-            Package obj = Package.Receive( cn );
+            Package rePkg = Package.Receive( cn );
             Member member = new Member();
-            obj.Read( member );
+            rePkg.Read( member );
             return member;
         }
 
@@ -328,10 +328,10 @@ namespace BPM.Client
         {
             Package pkg = new Package( PackageType.AddRole, oufullname, role, members );
             pkg.Send( cn );
-            Package obj = Package.Receive( cn );
+            Package rePkg = Package.Receive( cn );
             // The reply is read into the caller's role, so the same instance is changed and
             // returned.
-            obj.Read( role );
+            rePkg.Read( role );
 
             return role;
         }
@@ -359,9 +359,9 @@ namespace BPM.Client
         {
             Package pkg = new Package( PackageType.MoveUpMembers, ouFullName, members );
             pkg.Send( cn );
-            Package obj = Package.Receive( cn );
+            Package rePkg = Package.Receive( cn );
             bool isTop = false;
-            Segment seg = obj.ReadSegment();
+            Segment seg = rePkg.ReadSegment();
             seg.Read( ref isTop );
             return isTop;
         }
@@ -375,9 +375,9 @@ namespace BPM.Client
         {
             Package pkg = new Package( PackageType.MoveDownMembers, ouFullName, members );
             pkg.Send( cn );
-            Package obj = Package.Receive( cn );
+            Package rePkg = Package.Receive( cn );
             bool isBottom = false;
-            Segment seg = obj.ReadSegment();
+            Segment seg = rePkg.ReadSegment();
             seg.Read( ref isBottom );
             return isBottom;
         }

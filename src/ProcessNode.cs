@@ -301,7 +301,7 @@ namespace BPM.Client
         }
         public override void Read( Package pkg )
         {
-            bool flag = false;
+            bool hasRules = false;
             bool hasEvents = false;
             #region 读取版本1
             Segment seg = pkg.ReadSegment();
@@ -313,15 +313,15 @@ namespace BPM.Client
             seg.Read( ref _cy );
             seg.Read( ref _foreColor );
             seg.Read( ref _font );
-            // flag gates reading Rules and hasEvents gates Events. When a flag is false, that
+            // hasRules gates reading Rules and hasEvents gates Events. When a flag is false, that
             // collection keeps whatever it held before Read.
-            seg.Read( ref flag );
+            seg.Read( ref hasRules );
             seg.Read( ref hasEvents );
             seg.Read( ref _sprite );
             seg.Read( ref _relatiedSprite );
             #endregion
 
-            if( flag )
+            if( hasRules )
                 pkg.Read( this.Rules );
             if( hasEvents )
                 pkg.Read( this.Events );

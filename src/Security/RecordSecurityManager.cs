@@ -30,10 +30,10 @@ namespace BPM.Client.Security
         {
             BPMObjectNameCollection perms = new BPMObjectNameCollection();
             perms.Add(permName);
-            bool[] r = CheckPermision(cn, tableName, key, perms, datasourceName);
+            bool[] results = CheckPermision(cn, tableName, key, perms, datasourceName);
             // Assumes the server returns one result per requested permission; an empty array would
             // throw here.
-            return r[0];
+            return results[0];
         }
 
         public static bool[] CheckPermision(BPMConnection cn, string tableName, string key, BPMObjectNameCollection permNames)
@@ -66,9 +66,9 @@ namespace BPM.Client.Security
             Package pkg = new Package(PackageType.LoadRecordACL, datasourceName, tableName, key);
             pkg.Send(cn);
             Package pkgRsp = Package.Receive(cn);
-            RDACL o = new RDACL();
-            pkgRsp.Read(o);
-            return o;
+            RDACL acl = new RDACL();
+            pkgRsp.Read(acl);
+            return acl;
         }
 
         /// <summary>

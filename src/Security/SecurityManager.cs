@@ -13,9 +13,9 @@ namespace BPM.Client.Security
             // requests on one connection must not interleave.
             pkg.Send(cn);
             Package pkgRsp = Package.Receive(cn);
-            ACL o = new ACL();
-            pkgRsp.Read(o);
-            return o;
+            ACL acl = new ACL();
+            pkgRsp.Read(acl);
+            return acl;
         }
 
         private static ACL GenInheriACL(BPMConnection cn, string inheriFromRSID, string type, string nameSpace)
@@ -23,9 +23,9 @@ namespace BPM.Client.Security
             Package pkg = new Package(PackageType.GenInheriACL, inheriFromRSID, type, nameSpace);
             pkg.Send(cn);
             Package pkgRsp = Package.Receive(cn);
-            ACL o = new ACL();
-            pkgRsp.Read(o);
-            return o;
+            ACL acl = new ACL();
+            pkgRsp.Read(acl);
+            return acl;
         }
 
         /// <summary>
@@ -55,12 +55,12 @@ namespace BPM.Client.Security
             Package pkg = new Package(PackageType.CheckPermisionByRSID, rsid, null, null, permCheck);
             pkg.Send(cn);
             Package pkgRsp = Package.Receive(cn);
-            bool b = false;
+            bool hasPermision = false;
             // The answer is a single boolean in the first segment; it stays false if the segment
             // carries nothing.
             Segment seg = pkgRsp.ReadSegment();
-            seg.Read(ref b);
-            return b;
+            seg.Read(ref hasPermision);
+            return hasPermision;
         }
 
         /// <summary>
@@ -71,10 +71,10 @@ namespace BPM.Client.Security
             Package pkg = new Package(PackageType.CheckTaskAccessPermision, taskid, perm, account);
             pkg.Send(cn);
             Package pkgRsp = Package.Receive(cn);
-            bool b = false;
+            bool hasPermision = false;
             Segment seg = pkgRsp.ReadSegment();
-            seg.Read(ref b);
-            return b;
+            seg.Read(ref hasPermision);
+            return hasPermision;
         }
 
         public static ACL GetACL(BPMConnection cn, string rsid)
@@ -113,10 +113,10 @@ namespace BPM.Client.Security
             Package pkg = new Package(PackageType.TryGetObjectNameFromSID, sidType, sid);
             pkg.Send(cn);
             Package pkgRsp = Package.Receive(cn);
-            string o = null;
+            string objectName = null;
             Segment seg = pkgRsp.ReadSegment();
-            seg.Read(ref o);
-            return o;
+            seg.Read(ref objectName);
+            return objectName;
         }
 
         public static string GetSIDFromObjectName(BPMConnection cn, SIDType sidType, string objName)
@@ -124,10 +124,10 @@ namespace BPM.Client.Security
             Package pkg = new Package(PackageType.GetSIDFromObjectName, sidType, objName);
             pkg.Send(cn);
             Package pkgRsp = Package.Receive(cn);
-            string o = null;
+            string sid = null;
             Segment seg = pkgRsp.ReadSegment();
-            seg.Read(ref o);
-            return o;
+            seg.Read(ref sid);
+            return sid;
         }
 
         /// <summary>
@@ -138,9 +138,9 @@ namespace BPM.Client.Security
             Package pkg = new Package(PackageType.GetMemberRoleSIDs, memberFullName);
             pkg.Send(cn);
             Package pkgRsp = Package.Receive(cn);
-            BPMObjectNameCollection o = new BPMObjectNameCollection();
-            pkgRsp.Read(o);
-            return o;
+            BPMObjectNameCollection roleSIDs = new BPMObjectNameCollection();
+            pkgRsp.Read(roleSIDs);
+            return roleSIDs;
         }
     }
 }

@@ -247,7 +247,7 @@ namespace BPM.Client.Security
 
         public string GetSIDDisplayName(BPMConnection cn)
         {
-            string _roleName = null;
+            string displayName = null;
             // True for Office, UserTag, Script, Group or Company, the same five types EquRole
             // compares by SID. Only these types look up a name through the connection.
             if (!(this.SIDType != SIDType.Office &&
@@ -255,17 +255,17 @@ namespace BPM.Client.Security
                        this.SIDType != SIDType.Script &&
                        this.SIDType != SIDType.Group) ||
                        this.SIDType == SIDType.Company)
-                _roleName = SecurityManager.TryGetObjectNameFromSID(cn, SIDType, SID);
+                displayName = SecurityManager.TryGetObjectNameFromSID(cn, SIDType, SID);
             // A ResourceRole shows parameter 2 as its name.
             if (SIDType == SIDType.ResourceRole)
             {
-                _roleName = ACERoleParam2;
+                displayName = ACERoleParam2;
             }
             // Falls back to the raw SID when the lookup gives nothing or the type has no lookup.
             // The result can still be null if parameter 1 is null.
-            if (string.IsNullOrEmpty(_roleName))
-                _roleName = ACERoleParam1;
-            return _roleName;
+            if (string.IsNullOrEmpty(displayName))
+                displayName = ACERoleParam1;
+            return displayName;
         }
         #endregion
     }
