@@ -584,10 +584,10 @@ namespace BPMServer
                 ProcessStep(from, s.Account);
                 List<StoredStep> opened = to.Select(t =>
                 {
-                    StoredStep n = OpenStep(from.Task, t.Step.NodeName, t.Step.OwnerAccount, t.Step.OwnerFullName);
-                    n.RecededFrom = from.Step.StepID;
-                    n.OpenedBy = from.Step.StepID;
-                    return n;
+                    StoredStep reopened = OpenStep(from.Task, t.Step.NodeName, t.Step.OwnerAccount, t.Step.OwnerFullName);
+                    reopened.RecededFrom = from.Step.StepID;
+                    reopened.OpenedBy = from.Step.StepID;
+                    return reopened;
                 }).ToList();
                 Log(req, string.Format("fromStepId={0} toStepIds={1}: processed {2}; opened {3}{4}", from.Step.StepID,
                     string.Join(",", to.Select(t => t.Step.StepID)), from, Ids(opened), said));

@@ -26,8 +26,8 @@ namespace BPM.Client.Tests
             process.Nodes.Add(check);
             process.Nodes.Add(new ActivityNode { Name = "Sign" });
             process.Nodes.Add(new EndNode { Name = "End" });
-            foreach (string[] l in new[] { new[] { "Start", "Check" }, new[] { "Check", "Sign" }, new[] { "Sign", "End" } })
-                process.Links.Add(new Link { FromNodeName = l[0], ToNodeName = l[1] });
+            foreach (string[] link in new[] { new[] { "Start", "Check" }, new[] { "Check", "Sign" }, new[] { "Sign", "End" } })
+                process.Links.Add(new Link { FromNodeName = link[0], ToNodeName = link[1] });
             process.SaveAsNewVersion(cn, path, false);
             return BPMProcess.Post(cn, Xml(path)).TaskID;
         }
